@@ -1681,6 +1681,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public bool CheckOfBuyOrder()
         {
             MarketOrder tempOrder = new MarketOrder();
+            tempOrder.TradePair = HedgeTradePair;
             tempOrder.AmountOriginal = 0.01;
             tempOrder.Price = 100;
             tempOrder.DealPrice = tempOrder.Price;
@@ -1695,6 +1696,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public bool CheckOfSellOrder()
         {
             MarketOrder tempOrder = new MarketOrder();
+            tempOrder.TradePair = HedgeTradePair;
             tempOrder.AmountOriginal = 0.01;
             tempOrder.Price = 100000;
             tempOrder.DealPrice = tempOrder.Price;
@@ -1709,6 +1711,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public bool CheckOfCancelOrder()
         {
             MarketOrder tempOrder = new MarketOrder();
+            tempOrder.TradePair = HedgeTradePair;
             tempOrder.AmountOriginal = 0.01;
             tempOrder.Price = 100000;
             tempOrder.DealPrice = tempOrder.Price;

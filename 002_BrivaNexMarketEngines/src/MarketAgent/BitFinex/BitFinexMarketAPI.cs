@@ -292,7 +292,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
                 string parametersStr = parameters.ToString();
                 string jsonPayload = Convert.ToBase64String(Encoding.UTF8.GetBytes(parametersStr));
                 string signature = GetHMACHash("HMACSHA384", MarketAccount.DeSecretKey, jsonPayload);
-                HttpWebRequest webRequest = WebRequest.Create(String.Format("https://api.bitfinex.com{0}",url_path)) as HttpWebRequest;
+                HttpWebRequest webRequest = WebRequest.Create(ApiServer.MapUrl(String.Format("https://api.bitfinex.com{0}",url_path))) as HttpWebRequest;
                 webRequest.Headers.Add("X-BFX-APIKEY", MarketAccount.DeAccessKey);
                 webRequest.Headers.Add("X-BFX-PAYLOAD", jsonPayload);
                 webRequest.Headers.Add("X-BFX-SIGNATURE", signature);

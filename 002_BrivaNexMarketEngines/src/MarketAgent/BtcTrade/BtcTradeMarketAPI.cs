@@ -323,6 +323,15 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 			return null;
 		}
 
+		/// <summary>
+		/// BtcTrade 没有交易记录接口：不报错，返回 null
+		/// </summary>
+		public IList<BTCTransaction> GetBTCTransactions(string type, int limitCount, out ErrorMsg errorMsg)
+		{
+			errorMsg = null;
+			return null;
+		}
+
 		public MarketOrder GetOrder(TradePair tradePair, string orderId, out ErrorMsg errorMsg)
 		{
 			IList<MarketOrder> orders = GetOrders(false, tradePair, out errorMsg);

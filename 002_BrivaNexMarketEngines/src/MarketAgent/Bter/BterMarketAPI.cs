@@ -376,6 +376,15 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             };
             return order;
         }
+        /// <summary>
+        /// Bter 没有交易记录接口：不报错，返回 null
+        /// </summary>
+        public IList<Model.BTCTransaction> GetBTCTransactions(string type, int limitCount, out Model.ErrorMsg errorMsg)
+        {
+            errorMsg = null;
+            return null;
+        }
+
         public Model.MarketOrder GetOrder(Model.TradePair tradePair, string orderId, out Model.ErrorMsg errorMsg)
         {
             JObject json = null;

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using BrivaNex.Utility;
 using BrivaNex.MarketEngines.Model;
 using BrivaNex.MarketEngines.TradeMgmt;
-using BrivaNex.MarketEngines.Framework;
 
 namespace BrivaNex.MarketEngines.MarketAgent.Bter
 {

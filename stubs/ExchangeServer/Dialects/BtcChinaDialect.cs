@@ -260,13 +260,13 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             return new { currency = currency.ToUpperInvariant(), amount = amount.ToString("0.00000000", CultureInfo.InvariantCulture), amount_integer = ((long)Math.Round(amount * 1e8)).ToString(), amount_decimal = 8 };
         }
 
-        /// <summary>An order as getOrder and getOrders tell it; a partly filled one is still open.</summary>
+        /// <summary>An order as getOrder and getOrders tell it, typed buy or sell as ConvertJTokenToOrder reads it; a partly filled one is still open.</summary>
         private static object OrderJson(Order order)
         {
             return new
             {
                 id = long.Parse(order.Id),
-                type = order.Side == "buy" ? "bid" : "ask",
+                type = order.Side,
                 price = Text(order.Price),
                 currency = Exchange.Second(order.Pair),
                 amount = Text(order.Remaining),

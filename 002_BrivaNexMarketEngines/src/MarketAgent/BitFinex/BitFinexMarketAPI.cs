@@ -297,6 +297,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
                 webRequest.Headers.Add("X-BFX-PAYLOAD", jsonPayload);
                 webRequest.Headers.Add("X-BFX-SIGNATURE", signature);
                 webRequest.Method = "POST";
+                webRequest.ContentLength = 0;
                 string resultStr = null;
                 try
                 {

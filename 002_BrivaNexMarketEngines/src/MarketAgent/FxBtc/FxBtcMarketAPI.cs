@@ -399,7 +399,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             if (op != "get_token")
             {
                 //添加token
-                param.Add("token", this.Token == null ? null : this.Token.Token);
+                param.Add("token", this.Token.Token);
             }
 
             var httpHelper = new HttpHelper();

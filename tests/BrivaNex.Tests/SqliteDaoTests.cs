@@ -1,0 +1,55 @@
+/*
+ * SqliteDao over System.Data.SQLite, on a database beside the test assembly. Each instance made
+ * with the connection string alone closes after one operation.
+ */
+using System.Collections;
+using BrivaNex.Common;
+using Xunit;
+
+namespace BrivaNex.Tests
+{
+    public class SqliteDaoTests
+    {
+        private const string Db = "Data Source=|DataDirectory|SqliteDaoTests.db";
+
+        public SqliteDaoTests()
+        {
+            new SqliteDao(Db).ExecuteSql(new ArrayList { "DROP TABLE IF EXISTS Coin", "CREATE TABLE Coin (Code TEXT, Amount REAL)", "INSERT INTO Coin VALUES ('BTC', 1.5), ('LTC', 30)" });
+        }
+
+        [Fact]
+        public void RunsStatementsAndReadsScalarsTablesAndFirstRows()
+        {
+            new SqliteDao(Db).ExecuteSql("UPDATE Coin SET Amount = 2.5 WHERE Code = 'BTC'");
+
+            Assert.Equal(2, new SqliteDao(Db).GetIntValue("SELECT COUNT(*) FROM Coin"));
+            Assert.Equal(32.5, new SqliteDao(Db).GetDoubleValue("SELECT SUM(Amount) FROM Coin"));
+            Assert.Equal(0, new SqliteDao(Db).GetDoubleValue("SELECT SUM(Amount) FROM Coin WHERE Amount > 100"));
+            Assert.Equal("LTC", new SqliteDao(Db).GetValue("SELECT Code FROM Coin WHERE Amount > 3"));
+            Assert.Null(new SqliteDao(Db).GetValue("SELECT Code FROM Coin WHERE Amount > 100"));
+            Assert.Equal(2, new SqliteDao(Db).GetDataTable("SELECT * FROM Coin").Rows.Count);
+            Assert.Equal(2.5, new SqliteDao(Db).GetDataFirstRow("SELECT Amount FROM Coin ORDER BY Code")["Amount"]);
+            Assert.Null(new SqliteDao(Db).GetDataFirstRow("SELECT Amount FROM Coin WHERE Amount > 100"));
+        }
+
+        [Fact]
+        public void ParametersApplyToEveryLaterStatement()
+        {
+            SqliteDao dao = new SqliteDao(false, false, Db);
+            dao.AddParameter("@code", "LTC");
+            dao.ExecuteSql("UPDATE Coin SET Amount = Amount + 1 WHERE Code = @code");
+            Assert.Equal(31, dao.GetIntValue("SELECT Amount FROM Coin WHERE Code = @code"));
+            dao.CloseCon();
+        }
+
+        [Fact]
+        public void RollsBackATransaction()
+        {
+            SqliteDao dao = new SqliteDao(false, true, Db);
+            dao.ExecuteSql("DELETE FROM Coin");
+            Assert.Equal(0, dao.GetIntValue("SELECT COUNT(*) FROM Coin"));
+            dao.RollbackTranAndClose();
+            Assert.Equal(2, new SqliteDao(Db).GetIntValue("SELECT COUNT(*) FROM Coin"));
+        }
+    }
+}

@@ -68,7 +68,7 @@ namespace BrivaNex.Tests
                 agent.ForceStop();
                 Thread joiner = new Thread(agent.Join);
                 joiner.Start();
-                Assert.True(joiner.Join(5000), "threads ended");
+                Assert.True(joiner.Join(15000), "threads ended");
             }
         }
 

@@ -53,6 +53,12 @@ namespace BrivaNex.Stubs.ExchangeServer
             return result.ToString();
         }
 
+        /// <summary>A number as the sites write it in text: invariant culture, up to eight decimals.</summary>
+        protected static string Text(double value)
+        {
+            return value.ToString("0.########", CultureInfo.InvariantCulture);
+        }
+
         /// <summary>Parses a number sent as text in the invariant culture; NaN when it is not one.</summary>
         protected static double Number(string text)
         {

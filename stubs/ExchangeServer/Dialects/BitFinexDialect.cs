@@ -23,11 +23,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "api.bitfinex.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>FIRST/SECOND written the way the site names a symbol: btcusd.</summary>
         private static string Symbol(string pair)
         {

@@ -23,11 +23,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "data.btcchina.com", "api.btcchina.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>btccny for BTC/CNY.</summary>
         private static string MarketName(string pair)
         {

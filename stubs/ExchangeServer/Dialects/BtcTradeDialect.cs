@@ -45,11 +45,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "www.btctrade.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         public override void Handle(StandInRequest request, StandInResponse response)
         {
             Exchange market = State.GetExchange("btctrade");

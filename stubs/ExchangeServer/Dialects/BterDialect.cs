@@ -18,11 +18,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "data.bter.com", "bter.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>btc_cny for BTC/CNY.</summary>
         private static string PairName(string pair)
         {

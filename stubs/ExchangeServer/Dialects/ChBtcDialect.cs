@@ -22,11 +22,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "api.chbtc.com", "trade.chbtc.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         public override void Handle(StandInRequest request, StandInResponse response)
         {
             Exchange market = State.GetExchange("chbtc");

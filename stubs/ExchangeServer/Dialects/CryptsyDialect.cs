@@ -27,7 +27,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "pubapi.cryptsy.com", "api.cryptsy.com" }; }
         }
 
-        private static string Text(double value)
+        private static new string Text(double value)
         {
             return value.ToString("0.00000000", CultureInfo.InvariantCulture);
         }

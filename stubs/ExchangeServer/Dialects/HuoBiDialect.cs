@@ -22,11 +22,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "market.huobi.com", "api.huobi.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>The CNY pair of a coin (btc, ltc) that this market trades, or null.</summary>
         private static string PairOf(Exchange market, string coin)
         {

@@ -19,11 +19,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "www.okcoin.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         public override void Handle(StandInRequest request, StandInResponse response)
         {
             Exchange market = State.GetExchange("okcoin");

@@ -25,11 +25,6 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             get { return new[] { "download.finance.yahoo.com", "hk.finance.yahoo.com", "qq.ip138.com" }; }
         }
 
-        private static string Text(double value)
-        {
-            return value.ToString("0.########", CultureInfo.InvariantCulture);
-        }
-
         public override void Handle(StandInRequest request, StandInResponse response)
         {
             switch (request.Host + request.Path)

@@ -95,10 +95,12 @@ namespace BrivaNex.Tests
                 Assert.Equal(AutoJobStatus.Running, area.Status);
                 Assert.Equal(AutoJobStatus.Running, bitfinex.Status);
 
-                ManualResetEvent stopped = new ManualResetEvent(false);
-                area.AfterStop += (sender, e) => stopped.Set();
+                CountdownEvent stopped = new CountdownEvent(3);
+                area.AfterStop += (sender, e) => stopped.Signal();
+                bitstamp.AfterStop += (sender, e) => stopped.Signal();
+                bitfinex.AfterStop += (sender, e) => stopped.Signal();
                 area.Stop(true);
-                Assert.True(stopped.WaitOne(20000), "AfterStop");
+                Assert.True(stopped.Wait(20000), "AfterStop");
                 Assert.Equal(AutoJobStatus.Stopped, area.Status);
                 Assert.Equal(AutoJobStatus.Stopped, bitstamp.Status);
                 Assert.Equal(AutoJobStatus.Stopped, bitfinex.Status);

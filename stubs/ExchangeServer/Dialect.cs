@@ -5,6 +5,7 @@
  */
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -64,6 +65,16 @@ namespace BrivaNex.Stubs.ExchangeServer
         {
             double value;
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : double.NaN;
+        }
+
+        /// <summary>A pair's book as [price, amount] arrays: asks from the highest price down, bids from the highest down.</summary>
+        protected static object DepthDown(Exchange market, string pair)
+        {
+            return new
+            {
+                asks = market.Asks(pair).AsEnumerable().Reverse().Select(l => new[] { l.Price, l.Amount }),
+                bids = market.Bids(pair).Select(l => new[] { l.Price, l.Amount })
+            };
         }
 
         protected static long UnixSeconds(DateTime date)

@@ -67,12 +67,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     Json(response, new { ticker = new { buy = Text(ticker.Bid), high = Text(ticker.High), last = Text(ticker.Last), low = Text(ticker.Low), sell = Text(ticker.Ask), vol = Text(ticker.Volume) } });
                     return;
                 case "depth":
-                    // Asks from the highest price down, as CHBTC sends them.
-                    Json(response, new
-                    {
-                        asks = market.Asks(pair).AsEnumerable().Reverse().Select(l => new[] { l.Price, l.Amount }),
-                        bids = market.Bids(pair).Select(l => new[] { l.Price, l.Amount })
-                    });
+                    Json(response, DepthDown(market, pair));
                     return;
                 case "trades":
                     Json(response, market.Trades(pair).Select(t => new { amount = t.Amount, date = UnixSeconds(t.Date), price = t.Price, tid = t.Id, trade_type = t.Type == "buy" ? "bid" : "ask", type = t.Type }));

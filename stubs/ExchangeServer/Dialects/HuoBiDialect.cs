@@ -182,11 +182,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     });
                     return;
                 case "depth":
-                    Json(response, new
-                    {
-                        asks = market.Asks(pair).AsEnumerable().Reverse().Select(l => new[] { l.Price, l.Amount }),
-                        bids = market.Bids(pair).Select(l => new[] { l.Price, l.Amount })
-                    });
+                    Json(response, DepthDown(market, pair));
                     return;
                 default:
                     Json(response, new

@@ -125,12 +125,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     Json(response, new { ticker = new { buy = Text(ticker.Bid), high = Text(ticker.High), last = Text(ticker.Last), low = Text(ticker.Low), sell = Text(ticker.Ask), vol = Text(ticker.Volume) } });
                     return;
                 case "depth":
-                    // The site sends asks from the highest price down and bids from the highest down.
-                    Json(response, new
-                    {
-                        asks = market.Asks(pair).AsEnumerable().Reverse().Select(l => new[] { l.Price, l.Amount }),
-                        bids = market.Bids(pair).Select(l => new[] { l.Price, l.Amount })
-                    });
+                    Json(response, DepthDown(market, pair));
                     return;
                 case "trades":
                     Json(response, market.Trades(pair).Select(t => new { date = UnixSeconds(t.Date), price = t.Price, amount = t.Amount, tid = t.Id.ToString(), type = t.Type }));

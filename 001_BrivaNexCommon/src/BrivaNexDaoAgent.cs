@@ -27,15 +27,15 @@ namespace BrivaNex.Common
             }
             catch (Exception ex)
             {
-                // Failures are only logged, together with the inner exception when there is one,
-                // so DaoDefault stays null and later use of it throws NullReferenceException.
+                // Failures are logged, together with the inner exception when there is one, and
+                // thrown on, so every use of the class reports the configuration error.
                 BrivaNexLogger.Error("haha:" + ex.Message + "\r\n" + ex.StackTrace+"\r\n");
 
                 if(ex.InnerException !=null)
                 {
                     BrivaNexLogger.Error("haha:" + ex.InnerException.Message + "\r\n" + ex.InnerException.StackTrace);
                 }
-                
+                throw;
             }
         }
     }

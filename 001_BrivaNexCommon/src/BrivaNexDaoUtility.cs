@@ -189,18 +189,22 @@ namespace BrivaNex.Common
             mapStat.PreparedCommand.Create(request, sqlMap.LocalSession, stat, paramObject);
 
             // Copying onto a command created from the session gives the caller a command
-            // independent of the request scope, with each parameter's direction, type, source
-            // column and value kept, so output values can be read back after execution.
+            // independent of the request scope, with each parameter's direction, type, size,
+            // precision, scale, source column and value kept, so output values can be read back
+            // after execution.
             IDbCommand cmd = sqlMap.LocalSession.CreateCommand(CommandType.Text);
             cmd.CommandText = request.IDbCommand.CommandText;
             cmd.CommandType = request.IDbCommand.CommandType;
 
             IDbDataParameter para;
-            foreach (IDataParameter parameter in request.IDbCommand.Parameters)
+            foreach (IDbDataParameter parameter in request.IDbCommand.Parameters)
             {
                 para = sqlMap.LocalSession.CreateDataParameter();
                 para.Direction = parameter.Direction;
                 para.DbType = parameter.DbType;
+                para.Size = parameter.Size;
+                para.Precision = parameter.Precision;
+                para.Scale = parameter.Scale;
                 para.SourceColumn = parameter.SourceColumn;
                 para.SourceVersion = parameter.SourceVersion;
                 para.ParameterName = parameter.ParameterName;

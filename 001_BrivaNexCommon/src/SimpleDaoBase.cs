@@ -3,8 +3,9 @@
  * particular provider; subclasses supply the concrete connection and data adapter. The constructor
  * opens the connection at once and, if asked, starts a transaction and attaches it to the command.
  * Each query or execute method sets the shared command's text, runs it, and then calls
- * AutoCloseCon in a finally block. When auto-close is on, that call commits any pending
- * transaction and disposes the connection, command and adapter. Parameters added through
+ * AutoCloseCon in a finally block; GetDataReader instead leaves the closing to the reader it returns.
+ * When auto-close is on, that call commits any pending transaction (a failed batch rolls it back
+ * first) and disposes the connection, command and adapter. Parameters added through
  * AddParameter stay on the shared command until cleared, so they apply to every later statement.
  */
 using System;
@@ -134,10 +135,16 @@ namespace BrivaNex.Common
                     mCom.ExecuteNonQuery();						//执行SQL
                 }
             }
+            catch
+            {
+                // With auto-close on, a failed statement rolls back the pending transaction, so
+                // the statements that had already succeeded are not stored.
+                if (mIsAutoClose)
+                    RollbackTranAndClose();
+                throw;
+            }
             finally
             {
-                // Runs even when a statement throws, so with auto-close on, a pending transaction
-                // is committed together with the statements that had already succeeded.
                 AutoCloseCon();
             }
         }
@@ -170,8 +177,10 @@ namespace BrivaNex.Common
             }
             mCom.CommandText = Sql;
 
-            try { return mCom.ExecuteReader(); }
-            finally { AutoCloseCon(); }
+            // With auto-close on, the reader closes the connection when the caller closes it, so
+            // it stays readable until then.
+            try { return mCom.ExecuteReader(mIsAutoClose ? CommandBehavior.CloseConnection : CommandBehavior.Default); }
+            catch { AutoCloseCon(); throw; }
 
         }
         #endregion
@@ -464,9 +473,12 @@ namespace BrivaNex.Common
         public void BeginTran()
         {
             // Starts a transaction only when none is pending, so repeated calls keep the first
-            // one.
+            // one; the shared command joins it.
             if (mTran == null)
+            {
                 mTran = mCon.BeginTransaction();
+                mCom.Transaction = mTran;
+            }
         }
         /// <summary>
         /// 事物回滚

@@ -2,7 +2,9 @@
  * SqliteDao over System.Data.SQLite, on a database beside the test assembly. Each instance made
  * with the connection string alone closes after one operation.
  */
+using System;
 using System.Collections;
+using System.Data.Common;
 using BrivaNex.Common;
 using Xunit;
 
@@ -30,6 +32,11 @@ namespace BrivaNex.Tests
             Assert.Equal(2, new SqliteDao(Db).GetDataTable("SELECT * FROM Coin").Rows.Count);
             Assert.Equal(2.5, new SqliteDao(Db).GetDataFirstRow("SELECT Amount FROM Coin ORDER BY Code")["Amount"]);
             Assert.Null(new SqliteDao(Db).GetDataFirstRow("SELECT Amount FROM Coin WHERE Amount > 100"));
+            using (DbDataReader reader = new SqliteDao(Db).GetDataReader("SELECT Code FROM Coin ORDER BY Code"))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("BTC", reader.GetString(0));
+            }
         }
 
         [Fact]
@@ -43,12 +50,16 @@ namespace BrivaNex.Tests
         }
 
         [Fact]
-        public void RollsBackATransaction()
+        public void RollsBackATransactionAndAFailedBatch()
         {
             SqliteDao dao = new SqliteDao(false, true, Db);
             dao.ExecuteSql("DELETE FROM Coin");
             Assert.Equal(0, dao.GetIntValue("SELECT COUNT(*) FROM Coin"));
             dao.RollbackTranAndClose();
+            Assert.Equal(2, new SqliteDao(Db).GetIntValue("SELECT COUNT(*) FROM Coin"));
+
+            SqliteDao batch = new SqliteDao(true, true, Db);
+            Assert.ThrowsAny<Exception>(() => batch.ExecuteSql(new ArrayList { "DELETE FROM Coin", "INSERT INTO Missing VALUES (1)" }));
             Assert.Equal(2, new SqliteDao(Db).GetIntValue("SELECT COUNT(*) FROM Coin"));
         }
     }

@@ -59,7 +59,7 @@ namespace BrivaNex.Tests
         }
 
         [Fact]
-        public void ForceStopAbortsTheRefreshThreads()
+        public void ForceStopAbortsTheRefreshThreadsAndStopWithoutCallBackWaitsForThem()
         {
             using (new StandIn(StandIn.State(StandIn.MarketState("bitstamp", "BTC/USD", 600))))
             {
@@ -69,6 +69,17 @@ namespace BrivaNex.Tests
                 Thread joiner = new Thread(agent.Join);
                 joiner.Start();
                 Assert.True(joiner.Join(15000), "threads ended");
+
+                // The ticker thread sleeps 3 s after each refresh; Stopped must not show before it ends.
+                IMarketAgent stopped = StandIn.NewAgent("bitstamp");
+                stopped.MarketSetting.IntervalOfRefreshTicker = 3;
+                stopped.Start(null);
+                WaitFor(() => stopped.MarketTickerDic.GetData(stopped.HedgeTradePair) != null, "ticker");
+                stopped.Stop(false);
+                Assert.Equal(AutoJobStatus.Stopped, stopped.Status);
+                joiner = new Thread(stopped.Join);
+                joiner.Start();
+                Assert.True(joiner.Join(500), "threads ended before Stopped");
             }
         }
 

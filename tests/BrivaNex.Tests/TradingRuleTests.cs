@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using BrivaNex.MarketEngines.MarketAgent;
 using BrivaNex.MarketEngines.Model;
 using BrivaNex.Tests.Support;
@@ -37,6 +39,21 @@ namespace BrivaNex.Tests
         }
 
         [Fact]
+        public void RecentQuantityTakesOneSideOfTheLastHundredTradesOverTheirOwnSpan()
+        {
+            IMarketAgent agent = StandIn.NewAgent("okcoin");
+            TradePair pair = TradePair.FromString("BTC/CNY");
+            DateTime start = DateTime.Now.AddMinutes(-10);
+            // One trade a second, buys of 1 and sells of 3 in turn: the last 100 span 99 seconds.
+            agent.MarketTradeDic[pair] = new MarketTrade()
+            {
+                TradeList = Enumerable.Range(0, 150).Select(i => new MarketTradeUnit() { Date = start.AddSeconds(i), Amount = i % 2 == 0 ? 1 : 3, Type = i % 2 == 0 ? MarketTradeUnit.MarketTradeUnitType.Buy : MarketTradeUnit.MarketTradeUnitType.Sell }).ToList()
+            };
+            Assert.Equal(5 * 50 / 99.0, agent.GetTradeQtyWithInTime(pair, 5, MarketTradeUnit.MarketTradeUnitType.Buy), 9);
+            Assert.Equal(5 * 150 / 99.0, agent.GetTradeQtyWithInTime(pair, 5, MarketTradeUnit.MarketTradeUnitType.Sell), 9);
+        }
+
+        [Fact]
         public void HedgeDepthPricesAtOrBelowOneHundredAreNotShifted()
         {
             IMarketAgent agent = StandIn.NewAgent("bitstamp");
@@ -57,6 +74,30 @@ namespace BrivaNex.Tests
         }
 
         [Fact]
+        public void OrdersMoveCachedFundsToFrozenAndBackAndAreLookedForInTheFirstRowsOnly()
+        {
+            using (new StandIn(StandIn.State(StandIn.MarketState("bitstamp", "BTC/USD", 600))))
+            {
+                IMarketAgent agent = StandIn.NewAgent("bitstamp");
+                TradePair pair = agent.HedgeTradePair;
+                Assert.True(agent.Login() && agent.RefreshAccountInfo());
+                MarketOrder bid = new MarketOrder() { TradePair = pair, Price = 500, AmountOriginal = 1, TradeMoney = 500 };
+                MarketOrder ask = new MarketOrder() { TradePair = pair, Price = 700, AmountOriginal = 2 };
+                Assert.True(agent.Buy(bid) && agent.Sell(ask));
+                Assert.Equal(new[] { 8, 2, 99500, 500.0 }, new[] { agent.AccountInfo.GetFreeAmount(pair.FirstCurrency), agent.AccountInfo.GetFrozenAmount(pair.FirstCurrency), agent.AccountInfo.GetFreeAmount(pair.SecondCurrency), agent.AccountInfo.GetFrozenAmount(pair.SecondCurrency) });
+
+                // Open orders come newest first, so the bid is the second row.
+                MarketOrder lookup = new MarketOrder() { TradePair = pair, Type = "bid", Price = 500, AmountOriginal = 1 };
+                Assert.False(agent.FetchOrderIdAndStatus(lookup, true, 1));
+                Assert.True(agent.FetchOrderIdAndStatus(lookup, true, 2));
+                Assert.Equal(bid.OrderId, lookup.OrderId);
+
+                Assert.True(agent.Cancel(bid) && agent.Cancel(ask));
+                Assert.Equal(new[] { 10, 0, 100000, 0.0 }, new[] { agent.AccountInfo.GetFreeAmount(pair.FirstCurrency), agent.AccountInfo.GetFrozenAmount(pair.FirstCurrency), agent.AccountInfo.GetFreeAmount(pair.SecondCurrency), agent.AccountInfo.GetFrozenAmount(pair.SecondCurrency) });
+            }
+        }
+
+        [Fact]
         public void FeesFollowTheirTypeAndHedgingNeedsARunningLoggedInAgentWithWorkingOrders()
         {
             using (new StandIn(StandIn.State(StandIn.MarketState("bitstamp", "BTC/USD", 600))))
@@ -68,6 +109,8 @@ namespace BrivaNex.Tests
                 Assert.False(agent.CanCalHedgePair());
                 Assert.False(agent.CanMakeHedgeTrade());
                 agent.Status = AutoJobStatus.Running;
+                Assert.False(agent.CanCalHedgePair());
+                Assert.False(agent.CanMakeHedgeTrade());
                 agent.MarketSession = new MarketSession() { LoginFlag = false };
                 Assert.False(agent.CanCalHedgePair());
                 Assert.False(agent.CanMakeHedgeTrade());

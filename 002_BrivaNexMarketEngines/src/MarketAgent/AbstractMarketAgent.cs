@@ -369,6 +369,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
             }
             else
             {
+                this.Join();
                 Status = AutoJobStatus.Stopped;
             }
         }
@@ -835,6 +836,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
                     }
                     return true;
                 }
+                rowCount++;
                 if (rowCount > maxSearchCount)
                 {
                     break;
@@ -904,15 +906,17 @@ namespace BrivaNex.MarketEngines.MarketAgent
             }
             if (order != null && this.AccountInfo != null)
             {
+                //下单时从可用转入冻结，撤单时转回
+                double direction = order.Status == "cancelled" ? -1 : 1;
                 if (order.Type == "ask")
                 {
-                    this.AccountInfo.AddFreeAmount(order.TradePair.FirstCurrency, -order.AmountOriginal);
-                    this.AccountInfo.AddFrozenAmount(order.TradePair.FirstCurrency, -order.AmountOriginal);
+                    this.AccountInfo.AddFreeAmount(order.TradePair.FirstCurrency, -direction * order.AmountOriginal);
+                    this.AccountInfo.AddFrozenAmount(order.TradePair.FirstCurrency, direction * order.AmountOriginal);
                 }
                 else if (order.Type == "bid")
                 {
-                    this.AccountInfo.AddFreeAmount(order.TradePair.SecondCurrency, -order.TradeMoney);
-                    this.AccountInfo.AddFrozenAmount(order.TradePair.SecondCurrency, -order.TradeMoney);
+                    this.AccountInfo.AddFreeAmount(order.TradePair.SecondCurrency, -direction * order.TradeMoney);
+                    this.AccountInfo.AddFrozenAmount(order.TradePair.SecondCurrency, direction * order.TradeMoney);
                 }
             }
         }
@@ -1271,15 +1275,16 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public double GetTradeQtyWithInTime(TradePair tradePair, double withinSecondes, String type)
         {
             MarketTrade tempTrade = MarketTradeDic[tradePair];
-            double totalSeconds = (tempTrade.TradeList.Last().Date - tempTrade.TradeList.First().Date).TotalSeconds;
+            //时间跨度与成交量取同样的最近100条；没有买卖方向的成交两边都计入
+            double totalSeconds = (tempTrade.TradeList.Last().Date - tempTrade.TradeList.Skip(Math.Max(0, tempTrade.TradeList.Count - 100)).First().Date).TotalSeconds;
             double qty = 0;
             if (tempTrade.TradeList.Count <= 100)
             {
-                qty = tempTrade.TradeList.Select((o) => { return o.Amount; }).Sum();
+                qty = tempTrade.TradeList.Where((o) => o.Type == null || o.Type == type).Select((o) => { return o.Amount; }).Sum();
             }
             else
             {
-                qty = tempTrade.TradeList.Skip(tempTrade.TradeList.Count - 100).Select((o) => { return o.Amount; }).Sum();
+                qty = tempTrade.TradeList.Skip(tempTrade.TradeList.Count - 100).Where((o) => o.Type == null || o.Type == type).Select((o) => { return o.Amount; }).Sum();
             }
 
             if (totalSeconds <= 1)
@@ -1420,7 +1425,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
                 BrivaNexLogger.Info("{0}不符合计算交易对条件：没有运行", this.Market.MarketCode);
                 return false;
             }
-            if (!this.MarketSession.LoginFlag)
+            if (this.MarketSession == null || !this.MarketSession.LoginFlag)
             {
                 BrivaNexLogger.Info("{0}不符合计算交易对条件：没有登录", this.Market.MarketCode);
                 return false;
@@ -1434,7 +1439,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
                 BrivaNexLogger.Info("{0}不符合计算交易对条件：没有运行", this.Market.MarketCode);
                 return false;
             }
-            if (!MarketSession.LoginFlag)
+            if (MarketSession == null || !MarketSession.LoginFlag)
             {
                 BrivaNexLogger.Info("{0}不符合计算交易对条件：没有登录", this.Market.MarketCode);
                 return false;

@@ -15,6 +15,7 @@ namespace BrivaNex.Tests
             {
                 Assert.Equal(6.2, ExchangeRateHelper.GetCurrencyRate(CurrencyType.USD, CurrencyType.CNY), 6);
                 Assert.Equal(1.0, ExchangeRateHelper.GetCurrencyRate(CurrencyType.CNH, CurrencyType.CNY));
+                Assert.Equal(6.2, new IP138ExchangeRateGetter().GetExchangeRate(CurrencyType.USD, CurrencyType.CNY), 6);
             }
         }
 

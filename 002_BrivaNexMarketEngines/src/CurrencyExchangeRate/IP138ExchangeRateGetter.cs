@@ -21,7 +21,7 @@ namespace BrivaNex.MarketEngines.CurrencyExchangeRate
             rateHtmlDocument.LoadHtml(text);
 
             HtmlNode divNode = rateHtmlDocument.DocumentNode.SelectSingleNode("//td[text()[contains(.,'当前汇率')]]").ParentNode.ParentNode;
-            HtmlNode rateNode = divNode.SelectSingleNode("//tr[3]/td[2]");
+            HtmlNode rateNode = divNode.SelectSingleNode("./tr[3]/td[2]");
             return double.Parse(rateNode.InnerText);
         }
 

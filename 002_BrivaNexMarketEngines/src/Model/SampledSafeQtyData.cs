@@ -163,7 +163,7 @@ namespace BrivaNex.MarketEngines.Model
             {
                 BuyMaxSafeQty = safeQty;
             }
-            if (BuyMinSafeQty > safeQty || BuyMinSafeQty == 0)
+            if (BuyMinSafeQty > safeQty || BuyTotalSafeQtyCount == 1)
             {
                 BuyMinSafeQty = safeQty;
             }
@@ -177,7 +177,7 @@ namespace BrivaNex.MarketEngines.Model
             {
                 BuyMaxSafeDepthNum = safeDepthNum;
             }
-            if (BuyMinSafeDepthNum > safeDepthNum || BuyMinSafeDepthNum == 0)
+            if (BuyMinSafeDepthNum > safeDepthNum || BuyTotalSafeDepthNumCount == 1)
             {
                 BuyMinSafeDepthNum = safeDepthNum;
             }
@@ -192,7 +192,7 @@ namespace BrivaNex.MarketEngines.Model
             {
                 SellMaxSafeQty = safeQty;
             }
-            if (SellMinSafeQty > safeQty || SellMinSafeQty == 0)
+            if (SellMinSafeQty > safeQty || SellTotalSafeQtyCount == 1)
             {
                 SellMinSafeQty = safeQty;
             }
@@ -206,7 +206,7 @@ namespace BrivaNex.MarketEngines.Model
             {
                 SellMaxSafeDepthNum = safeDepthNum;
             }
-            if (SellMinSafeDepthNum > safeDepthNum || SellMinSafeDepthNum == 0)
+            if (SellMinSafeDepthNum > safeDepthNum || SellTotalSafeDepthNumCount == 1)
             {
                 SellMinSafeDepthNum = safeDepthNum;
             }

@@ -120,6 +120,10 @@ namespace BrivaNex.MarketEngines.Model
                     break;
                 }
             }
+            if (tradePairStr.Length < defFirstCode + splitStr.Length)
+            {
+                return null;
+            }
             string firstCode = tradePairStr.Substring(0, defFirstCode);
             string secondCode = tradePairStr.Substring(defFirstCode + splitStr.Length);
             if (CurrencyType.CurrencyTypeList.ContainsKey(firstCode) &&
@@ -133,7 +137,7 @@ namespace BrivaNex.MarketEngines.Model
 
         public override bool Equals(object obj)
         {
-            return ToString() == obj.ToString();
+            return obj != null && ToString() == obj.ToString();
         }
         
 

@@ -7,9 +7,9 @@
  * - hk.finance.yahoo.com/connection/currency-investing (YahooExchangeRateGetter2): a form POST of
  *   currencySym1 and currencySym2 answered with list.resources[0].resource.fields.price, and an
  *   empty resources list for an unknown pair;
- * - qq.ip138.com/hl.asp?from=USD&to=CNY&q=100 (IP138ExchangeRateGetter): a GB2312 page whose
- *   table has the 当前汇率 heading in its second row and the rate in the second cell of the third
- *   row; an unknown pair gets the page without that table.
+ * - qq.ip138.com/hl.asp?from=USD&to=CNY&q=100 (IP138ExchangeRateGetter): a GB2312 page with a
+ *   table of the query, then the rate table that has the 当前汇率 heading in its second row and the
+ *   rate in the second cell of the third row; an unknown pair gets the page without the rate table.
  */
 using System;
 using System.Globalization;
@@ -93,6 +93,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                 : "<p align=\"center\">对不起，没有找到您要查询的货币。</p>\r\n";
             string page = "<html>\r\n<head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=gb2312\"><title>汇率换算</title></head>\r\n<body>\r\n"
                 + "<form action=\"hl.asp\" method=\"get\"><input name=\"from\" value=\"" + from + "\"><input name=\"to\" value=\"" + to + "\"><input name=\"q\" value=\"" + Text(amount) + "\"><input type=\"submit\" value=\"换算\"></form>\r\n"
+                + "<table><tr><td>从</td><td>" + from + "</td></tr><tr><td>到</td><td>" + to + "</td></tr><tr><td>数量</td><td>" + Text(amount) + "</td></tr></table>\r\n"
                 + result + "</body>\r\n</html>";
             response.ContentType = "text/html; charset=gb2312";
             response.Bytes = Encoding.GetEncoding("gb2312").GetBytes(page);

@@ -37,6 +37,7 @@ namespace BrivaNex.Tests
                 Assert.True(agent.FetchOrderIdAndStatus(found, true, 10));
                 Assert.Equal("open", found.Status);
                 Assert.True(agent.Cancel(resting));
+                Assert.Equal("cancelled", agent.GetOrder(pair, resting.OrderId).Status);
                 Assert.Equal(100000, agent.GetAccountInfo().GetFreeAmount(pair.SecondCurrency), 6);
 
                 MarketOrder crossing = new MarketOrder() { TradePair = pair, Price = 812, AmountOriginal = 0.5 };

@@ -1,7 +1,7 @@
 /*
  * STAND-IN dialect of api.bitfinex.com, written from BitFinexMarketAPI: public pubticker, book and
- * trades by symbol (such as btcusd); balances, orders, order/status, order/new and order/cancel as
- * POSTs whose parameters come base64-encoded in X-BFX-PAYLOAD, signed in X-BFX-SIGNATURE with the
+ * trades by symbol (such as btcusd); balances, orders, orders/hist, order/status, order/new and
+ * order/cancel as POSTs whose parameters come base64-encoded in X-BFX-PAYLOAD, signed in X-BFX-SIGNATURE with the
  * lower-case hex HMAC-SHA384 of that payload, with a nonce that must grow. A refused call answers
  * 400 with a message.
  */
@@ -87,6 +87,10 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     return;
                 case "/v1/orders":
                     Json(response, market.OwnOrders(null, true).Select(o => OrderJson(o)));
+                    return;
+                case "/v1/orders/hist":
+                    // The newest finished orders, at most limit of them.
+                    Json(response, market.OwnOrders(null, false).Where(o => !o.IsOpen).Take(parameters["limit"] == null ? 100 : (int)parameters["limit"]).Select(o => OrderJson(o)));
                     return;
                 case "/v1/order/status":
                     order = market.FindOrder((string)parameters["order_id"]);

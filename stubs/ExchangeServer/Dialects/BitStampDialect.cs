@@ -43,12 +43,12 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             string signature = Hmac("HMACSHA256", market.Account.SecretKey, request.Form["nonce"] + market.Account.UserName + market.Account.AccessKey).ToUpperInvariant();
             if (request.Method != "POST" || request.Form["key"] != market.Account.AccessKey)
             {
-                Error(response, "API key not found");
+                Json(response, new { error = "API key not found" });
                 return;
             }
             if (request.Form["signature"] != signature)
             {
-                Error(response, "Invalid signature");
+                Json(response, new { error = "Invalid signature" });
                 return;
             }
             switch (method)
@@ -88,7 +88,10 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             NotFound(response);
         }
 
-        /// <summary>Errors come as an object whose __all__ holds the text, which CheckErrorMsg reads.</summary>
+        /// <summary>
+        /// Refused orders and cancels come as an object whose __all__ holds the text; a refused key
+        /// or signature comes as plain text in error. CheckErrorMsg reads both.
+        /// </summary>
         private static void Error(StandInResponse response, string message)
         {
             Json(response, new { error = new { __all__ = message } });

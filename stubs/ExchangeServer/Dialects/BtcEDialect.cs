@@ -1,7 +1,7 @@
 /*
  * STAND-IN dialect of btc-e.com, written from BtcEMarketAPI: public /api/2/{pair}/ticker, depth
- * and trades for pairs such as btc_usd; /tapi form POSTs (getInfo, ActiveOrders, Trade,
- * CancelOrder) with the key in the Key header, the lower-case hex HMAC-SHA512 of the whole body in
+ * and trades for pairs such as btc_usd; /tapi form POSTs (getInfo, ActiveOrders, OrderList,
+ * Trade, CancelOrder) with the key in the Key header, the lower-case hex HMAC-SHA512 of the whole body in
  * Sign, and a nonce that must grow. Every private answer is {"success":1,"return":...} or
  * {"success":0,"error":...}.
  */
@@ -89,13 +89,17 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     });
                     return;
                 case "ActiveOrders":
+                case "OrderList":
+                    // ActiveOrders lists the open orders with what remains of each; OrderList lists
+                    // the newest count orders of every status with their whole amount.
+                    bool active = request.Form["method"] == "ActiveOrders";
                     string only = request.Form["pair"] == null ? null : Pair(market, request.Form["pair"]);
                     if (request.Form["pair"] != null && only == null)
                     {
                         Error(response, "invalid pair");
                         return;
                     }
-                    List<Order> open = market.OwnOrders(only, true);
+                    List<Order> open = market.OwnOrders(only, active).Take(active ? int.MaxValue : (int)Number(request.Form["count"] ?? "1000")).ToList();
                     if (open.Count == 0)
                     {
                         Error(response, "no orders");
@@ -105,10 +109,10 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                     {
                         pair = Name(o.Pair),
                         type = o.Side,
-                        amount = o.Remaining,
+                        amount = active ? o.Remaining : o.Amount,
                         rate = o.Price,
                         timestamp_created = UnixSeconds(o.Date),
-                        status = 0
+                        status = active ? 0 : Array.IndexOf(new[] { "open", "closed", "cancelled", "partly" }, o.Status)
                     }));
                     return;
                 case "Trade":

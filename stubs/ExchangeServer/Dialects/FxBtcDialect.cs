@@ -2,8 +2,8 @@
  * STAND-IN dialect of FxBtc, written from FxBtcMarketAPI: data.fxbtc.com/api answers the public ops
  * query_ticker, query_depth and query_last_trades; trade.fxbtc.com/api hands out a token for the
  * user name and password (get_token) and answers check_token, get_info, get_orders, trade and
- * cancel_order only with a token it gave out that has not run out. Every answer carries "result";
- * a refusal comes as {"result":false,"error":{"code","msg"}}, which CheckErrorMsg reads.
+ * cancel_order only with a token it gave out that has not run out. Every answer but the recent trades
+ * carries "result"; a refusal comes as {"result":false,"error":{"code","msg"}}, which CheckErrorMsg reads.
  */
 using System;
 using System.Collections.Generic;
@@ -80,10 +80,9 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                         Error(response, "4009", "Invalid parameter: count");
                         return;
                     }
-                    // Newest first, as the connector turns the list around.
+                    // Newest first, as the connector turns the list around; the bare list, with no result.
                     Json(response, new
                     {
-                        result = true,
                         datas = market.Trades(pair).AsEnumerable().Reverse().Take(count).Select(t => new
                         {
                             rate = t.Price,

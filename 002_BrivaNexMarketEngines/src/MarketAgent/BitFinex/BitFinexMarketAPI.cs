@@ -179,15 +179,21 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
         public IList<MarketOrder> GetOrders(bool openOnly, TradePair tradePair, int maxCount, out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvokeAPI("orders", null, out json, out errorMsg))
+            JObject history = null;
+            //活动委托之外，需要时再取已结束的委托
+            if (InvokeAPI("orders", null, out json, out errorMsg)
+                && (openOnly || InvokeAPI("orders/hist", new JObject() { { "limit", maxCount } }, out history, out errorMsg)))
             {
                 IList<MarketOrder> orders = new List<MarketOrder>();
-                foreach (JObject order in json["result"].Children())
+                foreach (JObject order in json["result"].Children().Concat(history == null ? Enumerable.Empty<JToken>() : history["result"].Children()))
                 {
                     MarketOrder order1 = ConvertJTokenToOrder(order);
-                    orders.Add(order1);
+                    if (tradePair == null || tradePair.Equals(order1.TradePair))
+                    {
+                        orders.Add(order1);
+                    }
                 }
-                return orders;
+                return orders.Take(maxCount).ToList();
             }
             return null;
         }

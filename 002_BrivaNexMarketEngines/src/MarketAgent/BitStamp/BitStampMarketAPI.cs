@@ -237,15 +237,15 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
         {
             ErrorMsg errorMsg = null;
 
-            // The message prefers the __all__ entry inside error and otherwise uses the whole
-            // error text. Code is left unset, so IsServerKnowServer returns true for these
+            // The message prefers the __all__ entry when error is an object and otherwise uses the
+            // whole error text. Code is left unset, so IsServerKnowServer returns true for these
             // records.
             if (json ["error"] != null)
             {
                 errorMsg = new ErrorMsg ()
                 {
                     MarketCode = Market.MarketCode,
-                    Message = json ["error"] ["__all__"] == null ? json ["error"].ToString () : json ["error"] ["__all__"].ToString (),
+                    Message = json ["error"].Type != JTokenType.Object || json ["error"] ["__all__"] == null ? json ["error"].ToString () : json ["error"] ["__all__"].ToString (),
                     Method = method
                 };
                 return errorMsg;
@@ -397,8 +397,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
             JObject json = null;
             NameValueCollection parameters = new NameValueCollection ();
 
-            parameters.Add ("price", order.Price.ToString ());
-            parameters.Add ("amount", order.AmountOriginal.ToString ());
+            parameters.Add ("price", order.Price.ToString (System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add ("amount", order.AmountOriginal.ToString (System.Globalization.CultureInfo.InvariantCulture));
 
             if (InvoteAPI (isBuy ? "buy" : "sell", parameters, out json, out errorMsg))
             {

@@ -119,7 +119,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             string resultStr = WebPageGetter.GetWebPage(url, "get");
             errorMsg = null;
             dynamic jsonResult = JObject.Parse(resultStr);
-            if (jsonResult["ticker"] == null)
+            if (tradePair != null && jsonResult["ticker"] == null)
             {
                 errorMsg = ErrorMsg.NewServerUnKnowError(Market.MarketCode, "GetTicker", "返回的行情数据格式错误", resultStr);
                 return null;
@@ -127,7 +127,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             try
             {
                 var ticker = this.GeTickerDataFromJ(jsonResult)[0];
-                ticker.TradePair = tradePair;
+                ticker.TradePair = tradePair ?? ticker.TradePair;
                 return ticker;
             }
             catch (Exception ex)
@@ -439,7 +439,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
                 {"requestmethod", "post"},
                 {"id",request.Id.ToString(CultureInfo.InvariantCulture)},
                 {"method",request.Method},
-                {"params",request.Parameters == null ? string.Empty : string.Join(",",request.Parameters.Select(v=> (v is bool)?((bool)v?"1":string.Empty):v.ToString()))}
+                {"params",request.Parameters == null ? string.Empty : string.Join(",",request.Parameters.Select(v=> (v is bool)?((bool)v?"1":string.Empty):Convert.ToString(v, CultureInfo.InvariantCulture)))}
             };
             string query = BuildQueryString(parameters);
             string hash=this.GetHMACHash("HMACSHA1", this.MarketAccount.DeSecretKey,query);

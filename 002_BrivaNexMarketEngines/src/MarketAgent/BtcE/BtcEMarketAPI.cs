@@ -225,7 +225,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             string url = GetHQUrl("depth", tradePair);
             string json = WebPageGetter.GetWebPage(url, "get", false);
             JObject jobj = JObject.Parse(json);
-            if(jobj["asks"] != null)
+            if(jobj["asks"] != null && jobj["bids"] != null)
             {
                 MarketDepth marketDepth = new MarketDepth();
                 JToken bidsToken = jobj["bids"];
@@ -265,6 +265,11 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             string url = GetHQUrl("trades", tradePair);
             string json = WebPageGetter.GetWebPage(url, "get", false);
             JToken jobj = JToken.Parse(json);
+            if (jobj.Type != JTokenType.Array)
+            {
+                errorMsg = ErrorMsg.NewClientUnKnowError(Market.MarketCode, "GetMarketTrade", "未获取到市场交易数据", json);
+                return null;
+            }
 
             return new MarketTrade ()
             {
@@ -326,9 +331,14 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
         {
             NameValueCollection param = new NameValueCollection();
             param.Add("pair", ConvertTradePairToString(tradePair).ToLower());
+            //全部委托用OrderList，只取活动委托用ActiveOrders
+            if (!openOnly)
+            {
+                param.Add("count", maxCount.ToString());
+            }
                 
             JObject json = null;
-            if (InvoteAPI("ActiveOrders", param, out json, out errorMsg))
+            if (InvoteAPI(openOnly ? "ActiveOrders" : "OrderList", param, out json, out errorMsg))
             {
                 IList<MarketOrder> orders = new List<MarketOrder>();
                 IDictionary<string, JToken> ordersDict = json["return"] as IDictionary<string, JToken>;
@@ -388,8 +398,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             NameValueCollection param = new NameValueCollection();
             param.Add("pair", ConvertTradePairToString(order.TradePair).ToLower());
             param.Add("type", tradeType);
-            param.Add("rate", order.Price.ToString());
-            param.Add("amount", order.AmountOriginal.ToString());
+            param.Add("rate", order.Price.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
+            param.Add("amount", order.AmountOriginal.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
 
             JObject json = null;
             if (InvoteAPI("Trade", param, out json, out errorMsg))

@@ -168,10 +168,10 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 			errorMsg = null;
 			string orderJson = WebPageGetter.GetWebPage(GetHQUrl("order", tradePair), "get", false);
 			string sumJson = WebPageGetter.GetWebPage(GetHQUrl("sum", tradePair), "get", false);
-			JObject orderObj = JObject.Parse(orderJson);
-			JObject sumObj = JObject.Parse(sumJson);
 			try
 			{
+				JObject orderObj = JObject.Parse(orderJson);
+				JObject sumObj = JObject.Parse(sumJson);
 				if (orderObj["d"] != null && sumObj["sale"] != null && sumObj["buy"] != null)
 				{
 					MarketTicker ticker = new MarketTicker
@@ -230,11 +230,11 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 		{
 			errorMsg = null;
 			string json = WebPageGetter.GetWebPage(GetHQUrl("order", tradePair), "get", false);
-			JObject obj = JObject.Parse(json);
 			MarketTrade marketTrade = new MarketTrade();
 			marketTrade.TradeList = new List<MarketTradeUnit>();
 			try
 			{
+				JObject obj = JObject.Parse(json);
 				if (obj["d"] != null)
 				{
 					cachedTicker = new MarketTicker
@@ -312,7 +312,7 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 				HtmlNodeCollection amountNodes;
 				foreach (CurrencyType currency in AllCurrency)
 				{
-					amountNodes = container.SelectNodes(string.Format("//i[@class='{0}']", currency == CurrencyType.CNY ? "rmb" : currency.ToString().ToLower()));
+					amountNodes = container.SelectNodes(string.Format(".//i[@class='{0}']", currency == CurrencyType.CNY ? "rmb" : currency.ToString().ToLower()));
 					accountInfo.SetFreeAmount(currency, double.Parse(amountNodes[0].InnerText));
 					accountInfo.SetFrozenAmount(currency, double.Parse(amountNodes[1].InnerText));
 				}
@@ -401,7 +401,7 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 					}
 					pageNo++;
 				} while (pageNo <= pageCount && orderList.Count < maxCount);
-				return orderList;
+				return orderList.Where(order => tradePair == null || tradePair.Equals(order.TradePair)).ToList();
 			}
 			catch (Exception ex)
 			{

@@ -175,7 +175,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             {
                 json = JObject.Parse(result.Html);
             }
-            if (json["result"] != null && (bool)json["result"] == true)
+            if (json["result"] != null && (json["result"].Type == JTokenType.Array || (bool)json["result"] == true))
             {
                 return true;
             }
@@ -434,9 +434,12 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
                     order.Type = isBid == true ? "ask" : "bid";
                     order.Status = "open";
                     order.TradePair = legalTradePair;
-                    ordersList.Add(order);
+                    if (tradePair == null || tradePair.Equals(legalTradePair))
+                    {
+                        ordersList.Add(order);
+                    }
                 }
-                return ordersList;
+                return ordersList.Take(maxCount).ToList();
             }
             else
             {
@@ -479,8 +482,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("pair", ConvertTradePairToString(order.TradePair).ToLower());
             parameters.Add("type", tradeType.ToUpper());
-            parameters.Add("rate", order.Price.ToString());
-            parameters.Add("amount", order.AmountOriginal.ToString());
+            parameters.Add("rate", order.Price.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("amount", order.AmountOriginal.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
 
             if (InvoteAPI("placeorder", parameters, out json, out errorMsg))
             {

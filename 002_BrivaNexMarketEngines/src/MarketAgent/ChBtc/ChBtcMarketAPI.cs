@@ -318,8 +318,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.ChBtc
         private bool Trade(MarketOrder order, string tradeType, out ErrorMsg errorMsg)
         {
             NameValueCollection parameters = new NameValueCollection();
-            parameters.Add("price", order.Price.ToString());
-            parameters.Add("amount", order.AmountOriginal.ToString());
+            parameters.Add("price", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("amount", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add("tradeType", tradeType);
             parameters.Add("currency", order.TradePair.FirstCurrency.Code.ToLower());
             JToken json;

@@ -311,8 +311,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.CoinSave
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("pair", ConvertTradePairToString(order.TradePair).ToLower());
             parameters.Add("type", tradeType);
-            parameters.Add("price", order.Price.ToString());
-            parameters.Add("amount", order.AmountOriginal.ToString());
+            parameters.Add("price", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("amount", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
             JObject json;
             if (InvokeAPI("orders/new", parameters, out json, out errorMsg))
             {

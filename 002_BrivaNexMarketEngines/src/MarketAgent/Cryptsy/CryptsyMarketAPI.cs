@@ -390,8 +390,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.Cryptsy
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("marketid", GetMarketId(order.TradePair));
             parameters.Add("ordertype", orderType);
-            parameters.Add("quantity", order.AmountOriginal.ToString(CultureInfo.InvariantCulture));
-            parameters.Add("price", order.Price.ToString(CultureInfo.InvariantCulture));
+            parameters.Add("quantity", order.AmountOriginal.ToString("0.########", CultureInfo.InvariantCulture));
+            parameters.Add("price", order.Price.ToString("0.########", CultureInfo.InvariantCulture));
 
             JObject json = null;
             if (InvokeAPI("createorder", parameters, out json, out errorMsg))

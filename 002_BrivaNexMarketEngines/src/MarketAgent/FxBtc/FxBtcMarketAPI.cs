@@ -246,8 +246,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             ***/
             var o = JObject.Parse(html);
 
-            // 没有找到相应数据
-            errorMsg = this.CheckErrorMsg("GetMarketTrade", o);
+            // 没有找到相应数据（成交记录的返回不带result）
+            errorMsg = o["datas"] == null ? this.CheckErrorMsg("GetMarketTrade", o) : null;
             if (errorMsg != null)
             {
                 return null;
@@ -589,8 +589,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             NameValueCollection param = new NameValueCollection();
             param.Add("symbol", ConvertTradePairToString(order.TradePair).ToLower());
             param.Add("type", tradeType);
-            param.Add("rate", order.Price.ToString());
-            param.Add("vol", order.AmountOriginal.ToString());
+            param.Add("rate", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            param.Add("vol", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
             //order_id: 订单ID
             //error: 错误信息,当错误信息为空表示下单成功
 

@@ -376,8 +376,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("symbol", ConvertTradePairToString(order.TradePair).ToLower());
             parameters.Add("type", tradeType);
-            parameters.Add("rate", order.Price.ToString());
-            parameters.Add("amount", order.AmountOriginal.ToString());
+            parameters.Add("rate", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("amount", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
             if (InvoteAPI("trade", parameters, out json, out errorMsg))
             {
                 order.Status = "open";

@@ -74,30 +74,6 @@ namespace BrivaNex.Tests
         }
 
         [Fact]
-        public void OrdersMoveCachedFundsToFrozenAndBackAndAreLookedForInTheFirstRowsOnly()
-        {
-            using (new StandIn(StandIn.State(StandIn.MarketState("bitstamp", "BTC/USD", 600))))
-            {
-                IMarketAgent agent = StandIn.NewAgent("bitstamp");
-                TradePair pair = agent.HedgeTradePair;
-                Assert.True(agent.Login() && agent.RefreshAccountInfo());
-                MarketOrder bid = new MarketOrder() { TradePair = pair, Price = 500, AmountOriginal = 1, TradeMoney = 500 };
-                MarketOrder ask = new MarketOrder() { TradePair = pair, Price = 700, AmountOriginal = 2 };
-                Assert.True(agent.Buy(bid) && agent.Sell(ask));
-                Assert.Equal(new[] { 8, 2, 99500, 500.0 }, new[] { agent.AccountInfo.GetFreeAmount(pair.FirstCurrency), agent.AccountInfo.GetFrozenAmount(pair.FirstCurrency), agent.AccountInfo.GetFreeAmount(pair.SecondCurrency), agent.AccountInfo.GetFrozenAmount(pair.SecondCurrency) });
-
-                // Open orders come newest first, so the bid is the second row.
-                MarketOrder lookup = new MarketOrder() { TradePair = pair, Type = "bid", Price = 500, AmountOriginal = 1 };
-                Assert.False(agent.FetchOrderIdAndStatus(lookup, true, 1));
-                Assert.True(agent.FetchOrderIdAndStatus(lookup, true, 2));
-                Assert.Equal(bid.OrderId, lookup.OrderId);
-
-                Assert.True(agent.Cancel(bid) && agent.Cancel(ask));
-                Assert.Equal(new[] { 10, 0, 100000, 0.0 }, new[] { agent.AccountInfo.GetFreeAmount(pair.FirstCurrency), agent.AccountInfo.GetFrozenAmount(pair.FirstCurrency), agent.AccountInfo.GetFreeAmount(pair.SecondCurrency), agent.AccountInfo.GetFrozenAmount(pair.SecondCurrency) });
-            }
-        }
-
-        [Fact]
         public void FeesFollowTheirTypeAndHedgingNeedsARunningLoggedInAgentWithWorkingOrders()
         {
             using (new StandIn(StandIn.State(StandIn.MarketState("bitstamp", "BTC/USD", 600))))

@@ -372,7 +372,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
             if (InvoteAPI ("open_orders", null, out json, out errorMsg))
             {
 
-                return GetOrderListFromJson (json ["open_orders"]);
+                return GetOrderListFromJson (json ["open_orders"]).Take (maxCount).ToList ();
             }
             return null;
         }

@@ -357,7 +357,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Cryptsy
                         orders.Add(GetOrderFromJson(token, orderPair));
                     }
                 }
-                return orders;
+                return orders.Take(maxCount).ToList();
             }
             return null;
         }

@@ -578,7 +578,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
                     Status = "open"   // api未返回任何此类数据
                 };
 
-                return json["orders"].Children().Select(convertOrder).ToList();
+                return json["orders"].Children().Select(convertOrder).Take(maxCount).ToList();
             }
 
             return null;

@@ -311,7 +311,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.HuoBi
                     order.Date = UnixTime.ConvertToDateTimeWithTotalSeconds((long)token["order_time"]);
                     orders.Add(order);
                 }
-                return orders;
+                return orders.Take(maxCount).ToList();
             }
             return null;
         }

@@ -19,7 +19,7 @@ namespace BrivaNex.Common
             try
             {
 
-                DomSqlMapBuilder domBuilder = new IBatisNet.DataMapper.Configuration.DomSqlMapBuilder();
+                DomSqlMapBuilder domBuilder = new DomSqlMapBuilder();
                 Uri path = new Uri((System.AppDomain.CurrentDomain.BaseDirectory + "config/sqlmap.config"));
                 ISqlMapper sqlMap = domBuilder.Configure("config/sqlmap.config");
 

@@ -163,8 +163,7 @@ namespace BrivaNex.Common
             IBatisNet.DataMapper.Configuration.Statements.IStatement statement = sqlMap.GetMappedStatement(tag).Statement;
             IMappedStatement mappedStatement = sqlMap.GetMappedStatement(tag);
             RequestScope request = statement.Sql.GetRequestScope(mappedStatement, paramObject,sqlMap.LocalSession);
-            string mappedTag = request.PreparedStatement.PreparedSql;
-            return mappedTag;
+            return request.PreparedStatement.PreparedSql;
         }
 
         /// <summary>
@@ -349,9 +348,9 @@ namespace BrivaNex.Common
 
                 // The adapter is created from the session so it matches the configured provider;
                 // Fill puts each result set of the command into ds as its own table.
-                IDbDataAdapter oleDA = sqlMap.LocalSession.CreateDataAdapter(cmd);
+                IDbDataAdapter adapter = sqlMap.LocalSession.CreateDataAdapter(cmd);
 
-                oleDA.Fill(ds);
+                adapter.Fill(ds);
 
                 if (outValues != null)
                 {
@@ -591,9 +590,9 @@ namespace BrivaNex.Common
                 // default applies.
                 cmd.CommandText = sql;
 
-                IDbDataAdapter oleDA = sqlMap.LocalSession.CreateDataAdapter(cmd);
+                IDbDataAdapter adapter = sqlMap.LocalSession.CreateDataAdapter(cmd);
 
-                oleDA.Fill(ds);
+                adapter.Fill(ds);
 
             }
 

@@ -95,8 +95,7 @@ namespace BrivaNex.Common
         /// <returns>影响行数</returns>
         public  virtual int Update(T paramObject)
         {
-            int updateCount = this.Dao.GetSqlMapper().Update(this.updateCmdId, paramObject);
-            return updateCount;
+            return this.Dao.GetSqlMapper().Update(this.updateCmdId, paramObject);
         }
 
         public virtual void Update(IList<T> objs)

@@ -34,7 +34,7 @@ namespace BrivaNex.Common
                 
                     // The field always ends up equal to value: a different value is stored, and an
                     // equal one is already there.
-                    if (m_CreationDate==null||!m_CreationDate.Equals(value))
+                    if (!m_CreationDate.Equals(value))
                     {
                         m_CreationDate = value;
                     }
@@ -73,7 +73,7 @@ namespace BrivaNex.Common
             set
             {
                
-                    if (m_LastUpdatedDate ==null || !m_LastUpdatedDate.Equals(value))
+                    if (!m_LastUpdatedDate.Equals(value))
                     {
                         m_LastUpdatedDate = value;
                     }

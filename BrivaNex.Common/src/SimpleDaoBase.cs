@@ -117,21 +117,21 @@ namespace BrivaNex.Common
         /// <summary>
         /// 执行SQL
         /// </summary>
-        /// <param name="OleDbList">传入的SQL数组</param>
-        public void ExecuteSql(ArrayList OleDbList)
+        /// <param name="sqlList">传入的SQL数组</param>
+        public void ExecuteSql(ArrayList sqlList)
         {
-            string strOleDb = "";
+            string sql = "";
 
             try
             {
                 //执行传入的sql数组
-                for (int i = 0; i < OleDbList.Count; i++)
+                for (int i = 0; i < sqlList.Count; i++)
                 {
                     // Each item is converted with ToString and run in list order on the same
                     // command; an empty list runs nothing but still triggers auto-close.
-                    strOleDb = OleDbList[i].ToString();
-                    WriteOleDbLog(strOleDb);
-                    mCom.CommandText = strOleDb;
+                    sql = sqlList[i].ToString();
+                    WriteSqlLog(sql);
+                    mCom.CommandText = sql;
                     mCom.ExecuteNonQuery();						//执行SQL
                 }
             }
@@ -154,7 +154,7 @@ namespace BrivaNex.Common
         /// <param name="Sql">传入的SQL语句</param>
         public void ExecuteSql(string Sql)
         {
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
             mCom.CommandText = Sql;
 
             try { mCom.ExecuteNonQuery(); }
@@ -167,7 +167,7 @@ namespace BrivaNex.Common
         /// <returns></returns>
         public DbDataReader GetDataReader(string Sql)
         {
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
             // Recreates the command when it is missing, as after CloseCon, but this works only
             // once a connection has been set again through Con or OpenCon.
             if (this.mCom == null)
@@ -192,16 +192,16 @@ namespace BrivaNex.Common
         /// <returns></returns>
         public double GetDoubleValue(string Sql)
         {
-            Object OleDbResult;
-            OleDbResult = GetObjectValue(Sql);
+            Object result;
+            result = GetObjectValue(Sql);
 
             // No row gives null and a SQL NULL gives DBNull, and both map to 0; otherwise the
             // value's text is parsed, so 12.5 yields 12.5 and non-numeric text throws
             // FormatException.
-            if (OleDbResult == null || OleDbResult == DBNull.Value)
+            if (result == null || result == DBNull.Value)
                 return 0;
             else
-                return double.Parse(OleDbResult.ToString());
+                return double.Parse(result.ToString());
         }
         /// <summary>
         /// 返回传入SQL结果集第一条记录的第一个字段的值
@@ -241,15 +241,12 @@ namespace BrivaNex.Common
         {
             try
             {
-                object obj = null;
-                WriteOleDbLog(Sql);
+                WriteSqlLog(Sql);
 
                 mCom.CommandText = Sql;						//赋SQL语句给mCom的CommandText
                 // ExecuteScalar returns the first column of the first row, or null when there are
                 // no rows; all the typed getters go through here and so also trigger auto-close.
-                obj = mCom.ExecuteScalar();					//返回结果集的第一行第一列
-
-                return obj;
+                return mCom.ExecuteScalar();					//返回结果集的第一行第一列
             }
             finally { AutoCloseCon(); }
         }
@@ -260,14 +257,14 @@ namespace BrivaNex.Common
         /// <returns></returns>
         public string GetValue(string Sql)
         {
-            object OleDbResult;
-            OleDbResult = GetObjectValue(Sql);
+            object result;
+            result = GetObjectValue(Sql);
 
             // Returns null rather than an empty string, both for no row and for SQL NULL.
-            if (OleDbResult == null || OleDbResult == DBNull.Value)
+            if (result == null || result == DBNull.Value)
                 return null;
             else
-                return OleDbResult.ToString();
+                return result.ToString();
         }
         /// <summary>
         /// 返回DateSet
@@ -278,7 +275,7 @@ namespace BrivaNex.Common
         {
 
             DataSet mDataSet = new DataSet();
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
 
             mCom.CommandText = Sql;
             //创建SQL的DataAdapter
@@ -305,7 +302,7 @@ namespace BrivaNex.Common
         {
             DataTable mDataTable = new DataTable();
 
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
 
             mCom.CommandText = Sql;
             //创建SQL的DataAdapter
@@ -341,7 +338,7 @@ namespace BrivaNex.Common
         {
             DataTable mDataTable = new DataTable();
 
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
 
             mCom.CommandText = Sql;
             //创建SQL的DataAdapter
@@ -378,7 +375,7 @@ namespace BrivaNex.Common
         /// <returns></returns>
         public void GetDataSet(string Sql, string TableName, DataSet dataSet)
         {
-            WriteOleDbLog(Sql);
+            WriteSqlLog(Sql);
 
             mCom.CommandText = Sql;
             //创建SQL的DataAdapter
@@ -508,8 +505,8 @@ namespace BrivaNex.Common
         /// <summary>
         /// 记录日志
         /// </summary>
-        /// <param name="strOleDb">sql</param>
-        private void WriteOleDbLog(String strOleDb)
+        /// <param name="sql">sql</param>
+        private void WriteSqlLog(String sql)
         {
         }
 

@@ -20,8 +20,8 @@ namespace BrivaNex.MarketEngines.CurrencyExchangeRate
             HtmlDocument rateHtmlDocument = new HtmlDocument();
             rateHtmlDocument.LoadHtml(text);
 
-            HtmlNode divNode = rateHtmlDocument.DocumentNode.SelectSingleNode("//td[text()[contains(.,'当前汇率')]]").ParentNode.ParentNode;
-            HtmlNode rateNode = divNode.SelectSingleNode("./tr[3]/td[2]");
+            HtmlNode rateTableNode = rateHtmlDocument.DocumentNode.SelectSingleNode("//td[text()[contains(.,'当前汇率')]]").ParentNode.ParentNode;
+            HtmlNode rateNode = rateTableNode.SelectSingleNode("./tr[3]/td[2]");
             return double.Parse(rateNode.InnerText);
         }
 

@@ -13,8 +13,8 @@ namespace BrivaNex.MarketEngines.CurrencyExchangeRate
             string exchangeRateUrl = string.Format("http://download.finance.yahoo.com/d/quotes.html?s={0}{1}=X&f=l1",
                                                         ExchangeRateHelper.GetCurrencyString(firstCurrency),
                                                         ExchangeRateHelper.GetCurrencyString(secondCurrency));
-            string resulText = WebPageGetter.GetWebPage(exchangeRateUrl, "get", false);
-            return double.Parse(resulText);
+            string resultText = WebPageGetter.GetWebPage(exchangeRateUrl, "get", false);
+            return double.Parse(resultText);
         }
 
         #endregion

@@ -178,7 +178,7 @@ namespace BrivaNex.MarketEngines.TradeMgmt
         /// <param name="obj"></param>
         private void StopCallBack(object obj)
         {
-            foreach (MarketAgent.IMarketAgent a in marketAgentList)
+            foreach (IMarketAgent a in marketAgentList)
             {
                 a.Join();
             } 
@@ -276,10 +276,10 @@ namespace BrivaNex.MarketEngines.TradeMgmt
                         if (baseCurrency.Code == outCurrency.Code)
                             continue;
                                
-                        ExchangeRate oExchangeRate = ExchangeRateMgmt.GetExchangeRate( baseCurrency, outCurrency);
-                        if (oExchangeRate!= null)
+                        ExchangeRate storedRate = ExchangeRateMgmt.GetExchangeRate( baseCurrency, outCurrency);
+                        if (storedRate!= null)
                         {
-                            if( oExchangeRate.LastUpdatedDate.AddMinutes(5) > System.DateTime.Now)
+                            if( storedRate.LastUpdatedDate.AddMinutes(5) > DateTime.Now)
                             continue;
                         }
 
@@ -287,11 +287,11 @@ namespace BrivaNex.MarketEngines.TradeMgmt
                         double rate = ExchangeRateHelper.GetCurrencyRate( baseCurrency,  outCurrency);
                         if (rate > 0)
                         {  
-                            LastUpdatedRate = DateTime.Now;
-                            ExchangeRate or = new ExchangeRate();
-                            or.LastUpdatedDate =DateTime.Now;
-                            or.Rate = rate;
-                            ExchangeRateMgmt.SetExchangeRate(baseCurrency, outCurrency, or);
+                            lastRateUpdateTime = DateTime.Now;
+                            ExchangeRate newRate = new ExchangeRate();
+                            newRate.LastUpdatedDate =DateTime.Now;
+                            newRate.Rate = rate;
+                            ExchangeRateMgmt.SetExchangeRate(baseCurrency, outCurrency, newRate);
                         }
                         if (RefreshRateStopFlag)
                             return;
@@ -307,6 +307,6 @@ namespace BrivaNex.MarketEngines.TradeMgmt
         Dictionary<string, CurrencyType> allLocalAndReferCurrency;
         #endregion
 
-        DateTime LastUpdatedRate = DateTime.MinValue;
+        DateTime lastRateUpdateTime = DateTime.MinValue;
     }
 }

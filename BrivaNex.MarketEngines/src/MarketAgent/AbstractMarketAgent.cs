@@ -425,8 +425,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
             try
             {
                 countRefreshSession++;
-                bool reuslt = Login();
-                return reuslt;
+                return Login();
             }
             catch (Exception ex)
             {
@@ -1244,13 +1243,8 @@ namespace BrivaNex.MarketEngines.MarketAgent
 
         public void FunSampledDepthData()
         {
-            SampledDepthData tempData = new SampledDepthData();
             while (EventForThread.WaitOne())
             {
-                if (StopFlag)
-                {
-                    return;
-                }
                 if (StopFlag)
                 {
                     return;
@@ -1306,10 +1300,10 @@ namespace BrivaNex.MarketEngines.MarketAgent
         {
 
             double qtyExcluedInSellMarket = GetTradeQtyWithInTime(tradePair, MarketSetting.SafeTime, MarketTradeUnit.MarketTradeUnitType.Sell);
-            MarketDepth tempdepData = MarketDepthDic[tradePair];
+            MarketDepth marketDepth = MarketDepthDic[tradePair];
             double safeRate = MarketSetting.SafeQtyRate;
             double minSafeQty = MarketSetting.MinSafeQty;
-            return GetSafeSellPrice(qtyExcluedInSellMarket, qty, safeRate, minSafeQty, tempdepData, out safeQty, out depthNum);
+            return GetSafeSellPrice(qtyExcluedInSellMarket, qty, safeRate, minSafeQty, marketDepth, out safeQty, out depthNum);
 
         }
         /// <summary>
@@ -1349,9 +1343,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public double GetSafeSellPriceForHedge(double qtyExcluedInSellMarket, double qty, double safeRate, double minSafeQty, out double safeQty, out int depthNum)
         {
 
-            MarketDepth marketDepth = MarketDepthForHedge;
-
-            return GetSafeSellPrice(qtyExcluedInSellMarket, qty, safeRate, minSafeQty, marketDepth, out safeQty, out depthNum);
+            return GetSafeSellPrice(qtyExcluedInSellMarket, qty, safeRate, minSafeQty, MarketDepthForHedge, out safeQty, out depthNum);
 
         }
         /// <summary>
@@ -1364,10 +1356,10 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public double GetSafeBuyPrice(TradePair tradePair, double qty, out double safeQty, out int depthNum)
         {
             double qtyExcluedOfBuyMarket = GetTradeQtyWithInTime(tradePair, MarketSetting.SafeTime, MarketTradeUnit.MarketTradeUnitType.Buy);
-            MarketDepth tempdepData = MarketDepthDic[tradePair];
+            MarketDepth marketDepth = MarketDepthDic[tradePair];
             double safeRate = MarketSetting.SafeQtyRate;
             double minSafeQty = MarketSetting.MinSafeQty;
-            return GetSafeBuyPrice(qtyExcluedOfBuyMarket, qty, safeRate, minSafeQty, tempdepData, out safeQty, out depthNum);
+            return GetSafeBuyPrice(qtyExcluedOfBuyMarket, qty, safeRate, minSafeQty, marketDepth, out safeQty, out depthNum);
 
         }
         /// <summary>
@@ -1410,9 +1402,7 @@ namespace BrivaNex.MarketEngines.MarketAgent
         public double GetSafeBuyPriceForHedge(double qtyExcluedOfBuyMarket, double qty, double safeRate, double minSafeQty, out double safeQty, out int depthNum)
         {
 
-            MarketDepth marketDepth = MarketDepthForHedge;
-
-            return GetSafeBuyPrice(qtyExcluedOfBuyMarket, qty, safeRate, minSafeQty, marketDepth, out safeQty, out depthNum);
+            return GetSafeBuyPrice(qtyExcluedOfBuyMarket, qty, safeRate, minSafeQty, MarketDepthForHedge, out safeQty, out depthNum);
 
         }
         #endregion

@@ -26,14 +26,14 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
             // touching the original. An order with no id goes to the base class search.
             if (!string.IsNullOrEmpty (order.OrderId))
             {
-                MarketOrder _order = GetOrder (order.TradePair, order.OrderId);
-                if (_order != null)
+                MarketOrder serverMarketOrder = GetOrder (order.TradePair, order.OrderId);
+                if (serverMarketOrder != null)
                 {
-                    order.Status = _order.Status;
-                    order.Amount = _order.Amount;
-                    if (_order.DealPrice > 0)
+                    order.Status = serverMarketOrder.Status;
+                    order.Amount = serverMarketOrder.Amount;
+                    if (serverMarketOrder.DealPrice > 0)
                     {
-                        order.DealPrice = _order.DealPrice;
+                        order.DealPrice = serverMarketOrder.DealPrice;
                     }
                     return true;
                 }

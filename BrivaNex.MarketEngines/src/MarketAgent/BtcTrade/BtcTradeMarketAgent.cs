@@ -9,7 +9,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcTrade
 {
     public class BtcTradeMarketAgent : AbstractMarketAgent, IMarketAgent
     {
-        public BtcTradeMarketAgent(IValidNumViewer validNumViewer, Model.Market market, MarketAccount marketAccount, MarketSetting marketSetting,MarketArea marketArea)
+        public BtcTradeMarketAgent(IValidNumViewer validNumViewer, Market market, MarketAccount marketAccount, MarketSetting marketSetting,MarketArea marketArea)
             : base(market, marketAccount, marketSetting, marketArea)
         {
             MarketAPI = new BtcTradeMarketAPI(market, marketAccount, marketSetting, validNumViewer);

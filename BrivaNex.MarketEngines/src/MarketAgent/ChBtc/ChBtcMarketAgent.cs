@@ -27,14 +27,14 @@ namespace BrivaNex.MarketEngines.MarketAgent.ChBtc
         {
             if (!string.IsNullOrEmpty(order.OrderId) )
             {
-                MarketOrder o = GetOrder(order.TradePair,  order.OrderId);
-                if (o != null)
+                MarketOrder serverMarketOrder = GetOrder(order.TradePair,  order.OrderId);
+                if (serverMarketOrder != null)
                 {
-                    order.Status = o.Status;
-                    order.Amount = o.Amount;
-                    if (o.DealPrice > 0)
+                    order.Status = serverMarketOrder.Status;
+                    order.Amount = serverMarketOrder.Amount;
+                    if (serverMarketOrder.DealPrice > 0)
                     {
-                        order.DealPrice = o.DealPrice;
+                        order.DealPrice = serverMarketOrder.DealPrice;
                     }
                     return true;
                 } 

@@ -16,14 +16,14 @@ namespace BrivaNex.MarketEngines.MarketAgent.HuoBi
         {
             if (!string.IsNullOrEmpty(order.OrderId))
             {
-                MarketOrder t_spider_order = this.GetOrder(order.TradePair, order.OrderId);
-                if (t_spider_order != null)
+                MarketOrder serverMarketOrder = this.GetOrder(order.TradePair, order.OrderId);
+                if (serverMarketOrder != null)
                 {
-                    order.Status = t_spider_order.Status;
-                    order.Amount = t_spider_order.Amount;
-                    if (t_spider_order.DealPrice > 0)
+                    order.Status = serverMarketOrder.Status;
+                    order.Amount = serverMarketOrder.Amount;
+                    if (serverMarketOrder.DealPrice > 0)
                     {
-                        order.DealPrice = t_spider_order.DealPrice;
+                        order.DealPrice = serverMarketOrder.DealPrice;
                     }
                     return true;
                 }

@@ -202,7 +202,7 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
             };
         }
 
-        /// <summary>Errors come as result false with a message, which InvoteAPI reads into its ErrorMsg.</summary>
+        /// <summary>Errors come as result false with a message, which InvokeAPI reads into its ErrorMsg.</summary>
         private static void Error(StandInResponse response, string message)
         {
             Json(response, new { result = "false", message = message });

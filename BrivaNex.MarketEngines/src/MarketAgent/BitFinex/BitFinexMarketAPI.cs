@@ -61,20 +61,19 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
 
         private string GetHQUrl(string hqType, TradePair tradePair)
         {
-            string url = string.Format("https://api.bitfinex.com/v1/{0}/{1}", hqType, ConvertTradePairToString(tradePair).ToLower());
-            return url;
+            return string.Format("https://api.bitfinex.com/v1/{0}/{1}", hqType, ConvertTradePairToString(tradePair).ToLower());
         }
 
-        private MarketTicker GeTickerDataFromJ(JToken financeToken)
+        private MarketTicker GetTickerDataFromJ(JToken tickerToken)
         {
             MarketTicker marketTicker = new MarketTicker()
             {
-                Buy = (double)financeToken["bid"],
-                Sell = (double)financeToken["ask"],
-                High = (double)financeToken["high"],
-                Low = (double)financeToken["low"],
-                Volume = (double)financeToken["volume"],
-                Last = (double)financeToken["last_price"]
+                Buy = (double)tickerToken["bid"],
+                Sell = (double)tickerToken["ask"],
+                High = (double)tickerToken["high"],
+                Low = (double)tickerToken["low"],
+                Volume = (double)tickerToken["volume"],
+                Last = (double)tickerToken["last_price"]
             };
             marketTicker.MarketCode = Market.MarketCode;
             marketTicker.LastUpdatedDate = DateTime.Now;
@@ -87,7 +86,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
             string strJsonData = WebPageGetter.GetWebPage(url, "get");
             errorMsg = null;
             JObject jTickerData = JObject.Parse(strJsonData);
-            MarketTicker marketTicker = GeTickerDataFromJ(jTickerData);
+            MarketTicker marketTicker = GetTickerDataFromJ(jTickerData);
             marketTicker.TradePair = tradePair;
             return marketTicker;
         }
@@ -139,12 +138,12 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
 
         private void GetFinanceDataFromJ(JToken financeToken, AccountInfo accInfo)
         {
-            foreach (JObject order in financeToken.Children())
+            foreach (JObject balance in financeToken.Children())
             {
-                string currStr = order["currency"].ToString().ToUpper();
+                string currStr = balance["currency"].ToString().ToUpper();
                 CurrencyType currencyType = CurrencyType.CurrencyTypeList[currStr];
-                double total = (double)order["amount"];
-                double available = (double)order["available"];
+                double total = (double)balance["amount"];
+                double available = (double)balance["available"];
                 double frozen = total - available;
                 accInfo.AddFreeAmount(currencyType, available);
                 accInfo.AddFrozenAmount(currencyType, frozen);
@@ -187,10 +186,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
                 IList<MarketOrder> orders = new List<MarketOrder>();
                 foreach (JObject order in json["result"].Children().Concat(history == null ? Enumerable.Empty<JToken>() : history["result"].Children()))
                 {
-                    MarketOrder order1 = ConvertJTokenToOrder(order);
-                    if (tradePair == null || tradePair.Equals(order1.TradePair))
+                    MarketOrder marketOrder = ConvertJTokenToOrder(order);
+                    if (tradePair == null || tradePair.Equals(marketOrder.TradePair))
                     {
-                        orders.Add(order1);
+                        orders.Add(marketOrder);
                     }
                 }
                 return orders.Take(maxCount).ToList();
@@ -200,34 +199,34 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
 
         private MarketOrder ConvertJTokenToOrder(JToken order)
         {
-            MarketOrder jsonOrder = new MarketOrder();
-            jsonOrder.OrderId = (string)order["id"];
-            jsonOrder.Type = order["side"].ToString() == "sell" ? "ask" : "bid";
-            jsonOrder.Amount = (double)order["remaining_amount"];
-            jsonOrder.AmountOriginal = (double)order["original_amount"];
-            jsonOrder.Price = order["price"].Type == JTokenType.Null ? 0 : (double)order["price"];
-            jsonOrder.DealPrice = (double)order["avg_execution_price"];
-            jsonOrder.Date = UnixTime.ConvertToDateTimeWithTotalSeconds((long)(double)order["timestamp"]);
-            jsonOrder.TradePair = ConvertStringToTradePair((string)order["symbol"]);
+            MarketOrder marketOrder = new MarketOrder();
+            marketOrder.OrderId = (string)order["id"];
+            marketOrder.Type = order["side"].ToString() == "sell" ? "ask" : "bid";
+            marketOrder.Amount = (double)order["remaining_amount"];
+            marketOrder.AmountOriginal = (double)order["original_amount"];
+            marketOrder.Price = order["price"].Type == JTokenType.Null ? 0 : (double)order["price"];
+            marketOrder.DealPrice = (double)order["avg_execution_price"];
+            marketOrder.Date = UnixTime.ConvertToDateTimeWithTotalSeconds((long)(double)order["timestamp"]);
+            marketOrder.TradePair = ConvertStringToTradePair((string)order["symbol"]);
             if ((bool)order["is_live"])
             {
-                jsonOrder.Status =  "open";
+                marketOrder.Status =  "open";
             }
             else if ((bool)order["is_cancelled"])
             {
-                jsonOrder.Status = "cancelled";
+                marketOrder.Status = "cancelled";
             }
             else
             {
-                jsonOrder.Status = "closed";
+                marketOrder.Status = "closed";
             }
             
-            if (jsonOrder.Status == "open" && jsonOrder.Amount < jsonOrder.AmountOriginal)
+            if (marketOrder.Status == "open" && marketOrder.Amount < marketOrder.AmountOriginal)
             {
-                jsonOrder.Status = "partly";
+                marketOrder.Status = "partly";
             }
             
-            return jsonOrder;
+            return marketOrder;
         }
 
         private bool Trade(MarketOrder order, bool isBuy, out ErrorMsg errorMsg)
@@ -241,8 +240,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
             parameters.Add("exchange", "all");
             parameters.Add("side", side);
             parameters.Add("type", type);
-            parameters.Add("price", ((double)order.Price).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            parameters.Add("amount", ((double)order.AmountOriginal).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("price", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            parameters.Add("amount", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
             if (InvokeAPI("order/new", parameters, out json, out errorMsg))
             {
                 order.Status = "open";
@@ -274,8 +273,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
             parameters.Add("order_id", int.Parse(order.OrderId));
             if (InvokeAPI("order/cancel", parameters, out json, out errorMsg))
             {
-                MarketOrder order1 = ConvertJTokenToOrder(json);
-                if (order1 != null)
+                MarketOrder cancelledOrder = ConvertJTokenToOrder(json);
+                if (cancelledOrder != null)
                 {
                     return true;
                 }
@@ -348,7 +347,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitFinex
                 {
                     MarketCode = Market.MarketCode,
                     Message = (string)json["message"],
-                    Code = "-C00100",
+                    Code = ErrorMsg.ServerUnKonwErrorCode,
                     Method = method
                 };
             }

@@ -1,7 +1,7 @@
 /*
  * Talks to the Bitstamp HTTP API for one account. Public data (ticker, order book and recent
  * trades) comes from plain GET requests and is parsed straight into model objects. Account calls
- * go through InvoteAPI, which signs each POST with a fresh nonce, turns the response into a
+ * go through InvokeAPI, which signs each POST with a fresh nonce, turns the response into a
  * JObject and converts an error field into an ErrorMsg. Only BTC/USD is handled: order parsing
  * stamps every order with it, and no public request names a pair. Orders are found by scanning the
  * open-orders list, so an order that is no longer open is not found.
@@ -65,7 +65,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
 
         /// <summary>
         /// No network call is made. The session is created already marked as logged in, because
-        /// InvoteAPI signs every private request on its own. Any session passed in is replaced.
+        /// InvokeAPI signs every private request on its own. Any session passed in is replaced.
         /// </summary>
         public bool Login (ref MarketSession marketSession, out ErrorMsg errorMsg)
         {
@@ -177,7 +177,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
         /// appended to parameters, so a collection supplied by the caller is modified. Returns true
         /// when the response is the literal true (json is then null) or when it has no error field.
         /// </summary>
-        private bool InvoteAPI (string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
+        private bool InvokeAPI (string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             if (parameters == null)
@@ -260,7 +260,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
         public AccountInfo GetAccountInfo (out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvoteAPI ("balance", null, out json, out errorMsg))
+            if (InvokeAPI ("balance", null, out json, out errorMsg))
             {
                 AccountInfo accInfo = new AccountInfo ();
                 GetFinanceDataFromJ (json, accInfo);
@@ -278,33 +278,33 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
             // Treats the response as a flat map from key to value. Keys containing available give
             // free amounts, keys containing reserved give frozen amounts, and all other keys are
             // skipped.
-            var array = financeToken as IDictionary<string, JToken>;
+            var financeDict = financeToken as IDictionary<string, JToken>;
 
-            foreach (KeyValuePair<string, JToken> item in array)
+            foreach (KeyValuePair<string, JToken> item in financeDict)
             {
-                int flag;
+                int amountType;
                 CurrencyType currencyType = null;
-                flag = -1;
-                string nameKey = item.Key as string;
+                amountType = -1;
+                string nameKey = item.Key;
                 // The currency is the key without its suffix, upper-cased. For example,
                 // btc_available sets the free amount of BTC, and usd_reserved sets the frozen
                 // amount of USD.
                 if (nameKey.Contains ("available"))
                 {
                     currencyType = CurrencyType.CurrencyTypeList [nameKey.Replace ("_available", "").ToUpper ()];
-                    flag = 0;
+                    amountType = 0;
                 }
                 else if (nameKey.Contains ("reserved"))
                 {
                     currencyType = CurrencyType.CurrencyTypeList [nameKey.Replace ("_reserved", "").ToUpper ()];
-                    flag = 1;
+                    amountType = 1;
                 }
 
-                if (flag == 0)
+                if (amountType == 0)
                 {
                     accInfo.SetFreeAmount (currencyType, (double)item.Value);
                 }
-                else if (flag == 1)
+                else if (amountType == 1)
                 {
                     accInfo.SetFrozenAmount (currencyType, (double)item.Value);
                 }
@@ -369,7 +369,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
         public IList<MarketOrder> GetOrders (bool openOnly, TradePair tradePair, int maxCount, out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvoteAPI ("open_orders", null, out json, out errorMsg))
+            if (InvokeAPI ("open_orders", null, out json, out errorMsg))
             {
 
                 return GetOrderListFromJson (json ["open_orders"]).Take (maxCount).ToList ();
@@ -400,7 +400,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
             parameters.Add ("price", order.Price.ToString (System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add ("amount", order.AmountOriginal.ToString (System.Globalization.CultureInfo.InvariantCulture));
 
-            if (InvoteAPI (isBuy ? "buy" : "sell", parameters, out json, out errorMsg))
+            if (InvokeAPI (isBuy ? "buy" : "sell", parameters, out json, out errorMsg))
             {
                 order.Status = "open";
                 order.OrderId = json ["id"].ToString ();
@@ -419,7 +419,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BitStamp
             NameValueCollection parameters = new NameValueCollection ();
             parameters.Add ("id", order.OrderId);
 
-            if (InvoteAPI ("cancel_order", parameters, out json, out errorMsg))
+            if (InvokeAPI ("cancel_order", parameters, out json, out errorMsg))
             {
                 order.Status = "cancelled";
                 return true;

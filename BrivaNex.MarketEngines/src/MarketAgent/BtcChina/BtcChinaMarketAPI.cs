@@ -70,7 +70,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             dynamic jsonResult = JObject.Parse(resultStr);
             try
             {
-                return GeTickerDataFromJ(jsonResult);
+                return GetTickerDataFromJ(jsonResult);
             }
             catch (Exception ex)
             {
@@ -80,11 +80,11 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             }
         }
         
-        private IList<MarketTicker> GeTickerDataFromJ(dynamic financeToken)
+        private IList<MarketTicker> GetTickerDataFromJ(dynamic tickerToken)
         {
             var returnList = new List<MarketTicker>();
-            var financeDict = financeToken as IDictionary<string, JToken>;
-            foreach (var k in financeDict)
+            var tickerDict = tickerToken as IDictionary<string, JToken>;
+            foreach (var k in tickerDict)
             {
                 string key = k.Key;
                 if (key.StartsWith("ticker"))
@@ -126,7 +126,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             }
             try
             {
-                var ticker = this.GeTickerDataFromJ(jsonResult)[0];
+                var ticker = this.GetTickerDataFromJ(jsonResult)[0];
                 ticker.TradePair = tradePair ?? ticker.TradePair;
                 return ticker;
             }
@@ -206,7 +206,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         public AccountInfo GetAccountInfo(out ErrorMsg errorMsg)
         {
             dynamic jsonResult = null;
-            if (Invoke2(new JsonRequestParameter("getAccountInfo"), out jsonResult, out errorMsg))
+            if (InvokeAPI(new JsonRequestParameter("getAccountInfo"), out jsonResult, out errorMsg))
             {
                 dynamic profileToken = jsonResult["result"]["profile"];
                 var accInfo = new AccountInfo
@@ -245,10 +245,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         public IList<BTCTransaction> GetBTCTransactions(string type, int limitCount, out ErrorMsg errorMsg)
         {
             dynamic jsonResult = null;
-            if (Invoke2(new JsonRequestParameter("getTransactions", type, limitCount), out jsonResult, out errorMsg))
+            if (InvokeAPI(new JsonRequestParameter("getTransactions", type, limitCount), out jsonResult, out errorMsg))
             {
-                var financeToken = jsonResult["result"]["transaction"];
-                return ((JToken)financeToken).Children().Select(transaction => new BTCTransaction
+                var transactionsToken = jsonResult["result"]["transaction"];
+                return ((JToken)transactionsToken).Children().Select(transaction => new BTCTransaction
                 {
                     BtcAmount = (double)transaction["btc_amount"],
                     Id = (string)transaction["id"],
@@ -264,7 +264,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         public MarketOrder GetOrder(TradePair tradePair, string orderId, out ErrorMsg errorMsg)
         {
             dynamic jsonResult = null;
-            if (Invoke2(new JsonRequestParameter("getOrder", long.Parse(orderId), ConvertTradePairToString(tradePair)), out jsonResult, out errorMsg))
+            if (InvokeAPI(new JsonRequestParameter("getOrder", long.Parse(orderId), ConvertTradePairToString(tradePair)), out jsonResult, out errorMsg))
             {
                 var orderToken = jsonResult["result"]["order"];
                 var order = ConvertJTokenToOrder(orderToken);
@@ -303,7 +303,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         public IList<MarketOrder> GetOrders(bool openOnly, TradePair tradePair, int maxCount, out ErrorMsg errorMsg)
         {
             dynamic jsonResult = null;
-            if (Invoke2(new JsonRequestParameter("getOrders", openOnly, ((tradePair == null ? "ALL" : ConvertTradePairToString(tradePair))),maxCount), out jsonResult, out errorMsg))
+            if (InvokeAPI(new JsonRequestParameter("getOrders", openOnly, ((tradePair == null ? "ALL" : ConvertTradePairToString(tradePair))),maxCount), out jsonResult, out errorMsg))
             {
                 IList<MarketOrder> returnList = new List<MarketOrder>();
                 var ordersToken = jsonResult["result"] as IDictionary<string, JToken>;
@@ -362,7 +362,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         {
             string method = isBuy ? "buyOrder2" : "sellOrder2";
             dynamic jsonResult = null;
-            if (Invoke2(new JsonRequestParameter(method, order.Price, order.AmountOriginal, this.ConvertTradePairToString(order.TradePair)), out jsonResult, out errorMsg))
+            if (InvokeAPI(new JsonRequestParameter(method, order.Price, order.AmountOriginal, this.ConvertTradePairToString(order.TradePair)), out jsonResult, out errorMsg))
             {
                 if ((int)jsonResult["result"] > 0)
                 {
@@ -397,7 +397,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
         {
             errorMsg = null;
             dynamic jsonResult = null;
-            if (this.Invoke2(new JsonRequestParameter("cancelOrder", long.Parse(order.OrderId), ConvertTradePairToString(order.TradePair)), out jsonResult, out errorMsg))
+            if (this.InvokeAPI(new JsonRequestParameter("cancelOrder", long.Parse(order.OrderId), ConvertTradePairToString(order.TradePair)), out jsonResult, out errorMsg))
             {
                 if ((bool)jsonResult["result"])
                     order.Status = "cancelled";
@@ -417,17 +417,17 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             {
                 Thread.Sleep(1);
                 TimeSpan ts = DateTime.UtcNow - (new DateTime(1970, 1, 1));
-                long microTime = (Convert.ToInt64(ts.TotalMilliseconds * 1000) + GetRadomNum());
+                long microTime = (Convert.ToInt64(ts.TotalMilliseconds * 1000) + GetRandomNum());
                 return Convert.ToString(microTime, CultureInfo.InvariantCulture);
             }
         }
 
-        private long GetRadomNum()
+        private long GetRandomNum()
         {
             return new Random(Thread.CurrentThread.ManagedThreadId).Next(100000);
         }
 
-        private bool Invoke2(JsonRequestParameter request, out dynamic json, out ErrorMsg errorMsg)
+        private bool InvokeAPI(JsonRequestParameter request, out dynamic json, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             string postData = JsonConvert.SerializeObject(request);
@@ -448,7 +448,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcChina
             if (resultStr.Contains("(401)"))
             {
                 json = null;
-                errorMsg = new ErrorMsg { MarketCode = Market.MarketCode, Message = resultStr, Code = "-C00000", Method = request.Method };
+                errorMsg = new ErrorMsg { MarketCode = Market.MarketCode, Message = resultStr, Code = ErrorMsg.ServerWebRequestErrorCode, Method = request.Method };
                 return false;
             }
             json = JObject.Parse(resultStr);

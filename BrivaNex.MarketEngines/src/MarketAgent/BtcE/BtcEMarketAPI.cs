@@ -75,7 +75,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
         public BtcEMarketAPI(Market market, MarketAccount marketAccount, MarketSetting marketSetting)
             : base(market, marketAccount, marketSetting)
         {
-            nonce = nonce = UnixTime.NowTotalSeconds;
+            nonce = UnixTime.NowTotalSeconds;
         }
         private long GetNonce()
         {
@@ -89,7 +89,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
         /// <param name="json">返回值对JSON对象</param>
         /// <param name="errorMsg">返回的错误消息，如果没有错误信息，返回null</param>
         /// <returns></returns>
-        private bool InvoteAPI(string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
+        private bool InvokeAPI(string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             if(parameters==null)
@@ -133,7 +133,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
                 {
                     MarketCode = this.Market.MarketCode,
                     Message = (string)json["error"],
-                    Code = "-C00100",
+                    Code = ErrorMsg.ServerUnKonwErrorCode,
                     Method = method
                 };
                 return errorMsg;
@@ -288,7 +288,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
         public AccountInfo GetAccountInfo(out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvoteAPI("getInfo", null ,out json, out errorMsg))
+            if (InvokeAPI("getInfo", null ,out json, out errorMsg))
             {
                 AccountInfo accInfo = new AccountInfo();
                 accInfo.Profile = new Profile();
@@ -338,7 +338,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             }
                 
             JObject json = null;
-            if (InvoteAPI(openOnly ? "ActiveOrders" : "OrderList", param, out json, out errorMsg))
+            if (InvokeAPI(openOnly ? "ActiveOrders" : "OrderList", param, out json, out errorMsg))
             {
                 IList<MarketOrder> orders = new List<MarketOrder>();
                 IDictionary<string, JToken> ordersDict = json["return"] as IDictionary<string, JToken>;
@@ -376,9 +376,9 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             return order;
         }
 
-        private string ConvertStatus(int p)
+        private string ConvertStatus(int status)
         {
-            switch (p)
+            switch (status)
 	        {
                 case 0:
                     return "open";
@@ -402,7 +402,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
             param.Add("amount", order.AmountOriginal.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
 
             JObject json = null;
-            if (InvoteAPI("Trade", param, out json, out errorMsg))
+            if (InvokeAPI("Trade", param, out json, out errorMsg))
             {
                 order.Status = "open";
                 order.OrderId = json["return"]["order_id"].ToString();
@@ -427,7 +427,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.BtcE
              
 
             JObject json = null;
-            if (InvoteAPI("CancelOrder", param, out json, out errorMsg))
+            if (InvokeAPI("CancelOrder", param, out json, out errorMsg))
             {
                 order.Status = "cancelled";
                 return true;

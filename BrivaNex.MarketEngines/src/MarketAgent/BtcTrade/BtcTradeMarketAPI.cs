@@ -80,15 +80,13 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 			Item.ResultType = ResultType.Byte;
 			HttpResult result = helper.GetHtml(Item);
 
-			Image img = byteArrayToImage(result.ResultByte);
-			return img;
+			return byteArrayToImage(result.ResultByte);
 		}
 
 		private Image byteArrayToImage(byte[] Bytes)
 		{
 			MemoryStream ms = new MemoryStream(Bytes);
-			Image retImg = Image.FromStream(ms);
-			return retImg;
+			return Image.FromStream(ms);
 		}
 
 		public bool DoValid(string validNum, out string msg)
@@ -127,10 +125,10 @@ public void SetMarketContext(Model.Market market, MarketAccount marketAccount, M
 
 		public bool Login(ref MarketSession marketSession, out ErrorMsg errorMsg)
 		{
-			return LoginBuyWebRequest(ref marketSession, out errorMsg);
+			return LoginByWebRequest(ref marketSession, out errorMsg);
 		}
 
-		private bool LoginBuyWebRequest(ref MarketSession marketSession, out ErrorMsg errorMsg)
+		private bool LoginByWebRequest(ref MarketSession marketSession, out ErrorMsg errorMsg)
 		{
 			errorMsg = null;
 			string html = IniCookie("http://www.btctrade.com/");

@@ -20,106 +20,106 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
         }
         public BterMarketAPI(Market market, MarketAccount marketAccount, MarketSetting marketSetting) : base(market, marketAccount, marketSetting) { }
 
-        private IList<Model.TradePair> supportedTradePairs = new List<Model.TradePair>();
+        private IList<TradePair> supportedTradePairs = new List<TradePair>();
 
-        public IList<Model.TradePair> SupportedTradePairs
+        public IList<TradePair> SupportedTradePairs
         {
             get
             {
                 if (this.supportedTradePairs.Count == 0)
                 {
                     //cny的支持
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BTC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.LTC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BQC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BTB, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BTQ, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CENT, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CMC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CNC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DGC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DOGE, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DTC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DVC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.EXC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.FTC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.FRC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.IFC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MAX, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MEC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MINT, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MMC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NET, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NMC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NXT, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.PPC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.PTS, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.QRK, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.RED, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.SRC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TAG, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TIPS, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TIX, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.VTC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.WDC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.XCP, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.XPM, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.YAC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.ZCC, CurrencyType.CNY));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.ZET, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BTC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.LTC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BQC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BTB, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BTQ, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CENT, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CMC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CNC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DGC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DOGE, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DTC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DVC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.EXC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.FTC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.FRC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.IFC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MAX, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MEC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MINT, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MMC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NET, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NMC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NXT, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.PPC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.PTS, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.QRK, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.RED, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.SRC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TAG, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TIPS, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TIX, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.VTC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.WDC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.XCP, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.XPM, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.YAC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.ZCC, CurrencyType.CNY));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.ZET, CurrencyType.CNY));
 
                     //btc的支持
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.LTC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.AC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.AUR, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BQC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BTB, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.BUK, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.C2, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CDC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.COMM, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CMC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CNC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DGC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DOGE, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DRK, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DTC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.EXC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.FLT, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.FRC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.FTC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.KDC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MAX, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MEC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MINT, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.MMC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NEC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NMC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NXT, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.PPC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.PRT, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.PTS, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.QRK, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.SRC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TAG, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.YAC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.VTC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.WDC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.XCP, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.XPM, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.ZCC, CurrencyType.BTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.ZET, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.LTC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.AC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.AUR, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BQC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BTB, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.BUK, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.C2, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CDC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.COMM, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CMC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CNC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DGC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DOGE, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DRK, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DTC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.EXC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.FLT, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.FRC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.FTC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.KDC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MAX, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MEC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MINT, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.MMC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NEC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NMC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NXT, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.PPC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.PRT, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.PTS, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.QRK, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.SRC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TAG, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.YAC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.VTC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.WDC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.XCP, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.XPM, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.ZCC, CurrencyType.BTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.ZET, CurrencyType.BTC));
 
 
                     //LTC的支持
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.CENT, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.DVC, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.IFC, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.NET, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.RED, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TIPS, CurrencyType.LTC));
-                    this.supportedTradePairs.Add(new BrivaNex.MarketEngines.Model.TradePair(CurrencyType.TIX, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.CENT, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.DVC, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.IFC, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.NET, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.RED, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TIPS, CurrencyType.LTC));
+                    this.supportedTradePairs.Add(new TradePair(CurrencyType.TIX, CurrencyType.LTC));
                 }
                 return this.supportedTradePairs;
             }
@@ -133,7 +133,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             }
         }
 
-        public bool Login(ref Model.MarketSession marketSession, out Model.ErrorMsg errorMsg)
+        public bool Login(ref MarketSession marketSession, out ErrorMsg errorMsg)
         {
             marketSession = new MarketSession();
             marketSession.LastUpdatedDate = DateTime.Now;
@@ -149,7 +149,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
         /// <param name="parameters"></param>
         /// <param name="json"></param>
         /// <returns></returns>
-        private bool InvoteAPI(string method, NameValueCollection parameters, out JObject json, out Model.ErrorMsg errorMsg)
+        private bool InvokeAPI(string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
         {
             errorMsg = null;
 
@@ -157,8 +157,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             {
                 parameters = new NameValueCollection();
             }
-            long milliseconds = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
-            parameters.Add("nonce", milliseconds.ToString());
+            long nonce = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
+            parameters.Add("nonce", nonce.ToString());
             string query = BuildQueryString(parameters);
             string sign = GetHMACHash("HMACSHA512", this.MarketAccount.DeSecretKey, query);
             HttpItem http = new HttpItem() { URL = "https://bter.com/api/1/private/" + method, Method = "POST", Postdata = query, ContentType = "application/x-www-form-urlencoded" };
@@ -181,7 +181,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             }
             else
             {
-                errorMsg = new ErrorMsg() { Code = "-C00100", Message = json["msg"] != null ? json["msg"].ToString() : json["message"] != null ? json["message"].ToString() : "", MarketCode = this.Market.MarketCode, Method = method, ReceivedData = result.Html };
+                errorMsg = new ErrorMsg() { Code = ErrorMsg.ServerUnKonwErrorCode, Message = json["msg"] != null ? json["msg"].ToString() : json["message"] != null ? json["message"].ToString() : "", MarketCode = this.Market.MarketCode, Method = method, ReceivedData = result.Html };
                 return false;
             }
         }
@@ -192,12 +192,12 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
         /// <param name="hqType">行情类型（ticker，depth，trade）</param>
         /// <param name="tradePair"></param>
         /// <returns>返回指定url</returns>
-        private string GetHQUrl(string hqType, Model.TradePair tradePair)
+        private string GetHQUrl(string hqType, TradePair tradePair)
         {
             return string.Format("https://data.bter.com/api/1/{0}/{1}", hqType, ConvertTradePairToString(tradePair).ToLower());
         }
 
-        public IList<Model.MarketTicker> GetAllTickers(out Model.ErrorMsg errorMsg)
+        public IList<MarketTicker> GetAllTickers(out ErrorMsg errorMsg)
         {
             errorMsg = null;
 
@@ -220,7 +220,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             return allTickerList;
         }
 
-        public Model.MarketTicker GetTicker(Model.TradePair tradePair, out Model.ErrorMsg errorMsg)
+        public MarketTicker GetTicker(TradePair tradePair, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             MarketTicker ticker = null;
@@ -254,7 +254,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             return ticker;
         }
 
-        public Model.MarketDepth GetMarketDepth(Model.TradePair tradePair, out Model.ErrorMsg errorMsg)
+        public MarketDepth GetMarketDepth(TradePair tradePair, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             string reqUrl = GetHQUrl("depth", tradePair);
@@ -264,8 +264,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             if ((bool)json["result"] == true)
             {
                 MarketDepth depth = new MarketDepth();
-                var rawBids = json["bids"] as JToken;
-                var rawAsks = json["asks"] as JToken;
+                var rawBids = json["bids"];
+                var rawAsks = json["asks"];
 
                 depth.Bids = rawBids.Children().Select(bid => new MarketDepthUnit
                 {
@@ -288,7 +288,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             }
         }
 
-        public Model.MarketTrade GetMarketTrade(Model.TradePair tradePair, out Model.ErrorMsg errorMsg)
+        public MarketTrade GetMarketTrade(TradePair tradePair, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             string reqUrl = GetHQUrl("trade", tradePair);
@@ -303,7 +303,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
                     {
                         Price = (double)tradeUnit["price"],
                         Amount = (double)tradeUnit["amount"],
-                        Date = new DateTime(1970, 1, 1).AddSeconds((double)(long)tradeUnit["date"]),
+                        Date = new DateTime(1970, 1, 1).AddSeconds((long)tradeUnit["date"]),
                         Type = tradeUnit["type"].ToString() == "sell" ? MarketTradeUnit.MarketTradeUnitType.Sell : MarketTradeUnit.MarketTradeUnitType.Buy
                     }).ToList(),
                     TradePair = tradePair,
@@ -318,12 +318,11 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             }
         }
 
-        public Model.AccountInfo GetAccountInfo(out Model.ErrorMsg errorMsg)
+        public AccountInfo GetAccountInfo(out ErrorMsg errorMsg)
         {
             errorMsg = null;
             JObject json = null;
-            NameValueCollection parameters = new NameValueCollection();
-            if (InvoteAPI("getfunds", null, out json, out errorMsg))
+            if (InvokeAPI("getfunds", null, out json, out errorMsg))
             {
                 JToken available_funds = json["available_funds"];
                 JToken locked_funds = json["locked_funds"];
@@ -379,21 +378,20 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
         /// <summary>
         /// Bter 没有交易记录接口：不报错，返回 null
         /// </summary>
-        public IList<Model.BTCTransaction> GetBTCTransactions(string type, int limitCount, out Model.ErrorMsg errorMsg)
+        public IList<BTCTransaction> GetBTCTransactions(string type, int limitCount, out ErrorMsg errorMsg)
         {
             errorMsg = null;
             return null;
         }
 
-        public Model.MarketOrder GetOrder(Model.TradePair tradePair, string orderId, out Model.ErrorMsg errorMsg)
+        public MarketOrder GetOrder(TradePair tradePair, string orderId, out ErrorMsg errorMsg)
         {
             JObject json = null;
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("order_id", orderId);
-            if (InvoteAPI("getorder", parameters, out json, out errorMsg))
+            if (InvokeAPI("getorder", parameters, out json, out errorMsg))
             {
-                MarketOrder order = GetOrderFromJson(json["order"]);
-                return order;
+                return GetOrderFromJson(json["order"]);
             }
             else
             {
@@ -402,10 +400,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
 
         }
 
-        public IList<Model.MarketOrder> GetOrders(bool openOnly, Model.TradePair tradePair, int maxCount, out Model.ErrorMsg errorMsg)
+        public IList<MarketOrder> GetOrders(bool openOnly, TradePair tradePair, int maxCount, out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvoteAPI("orderlist", null, out json, out errorMsg))
+            if (InvokeAPI("orderlist", null, out json, out errorMsg))
             {
                 IList<MarketOrder> ordersList = new List<MarketOrder>();
                 var jToks = json["orders"].Children();
@@ -416,22 +414,22 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
                     var sellCurrency = CurrencyType.CurrencyTypeList[orderTok["sell_type"].ToString().ToUpper()];
                     var buyCurrency = CurrencyType.CurrencyTypeList[orderTok["buy_type"].ToString().ToUpper()];
                     TradePair legalTradePair = new TradePair(sellCurrency, buyCurrency);
-                    bool isBid = false;
+                    bool isAsk = false;
                     if (this.SupportedTradePairs.Contains(legalTradePair))
                     {
-                        isBid = true;
+                        isAsk = true;
                         order.AmountOriginal = (double)orderTok["sell_amount"];
                         order.Price = (double)orderTok["buy_amount"] / (double)orderTok["sell_amount"];
                     }
                     else
                     {
-                        isBid = false;
+                        isAsk = false;
                         legalTradePair = new TradePair(buyCurrency, sellCurrency);
                         order.AmountOriginal = (double)orderTok["buy_amount"];
                         order.Price = (double)orderTok["sell_amount"] / (double)orderTok["buy_amount"];
                     }
                     order.Date = DateTime.MinValue;
-                    order.Type = isBid == true ? "ask" : "bid";
+                    order.Type = isAsk == true ? "ask" : "bid";
                     order.Status = "open";
                     order.TradePair = legalTradePair;
                     if (tradePair == null || tradePair.Equals(legalTradePair))
@@ -447,7 +445,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             }
         }
 
-        public IList<Model.MarketOrder> GetOrders(bool openOnly, Model.TradePair tradePair, out Model.ErrorMsg errorMsg)
+        public IList<MarketOrder> GetOrders(bool openOnly, TradePair tradePair, out ErrorMsg errorMsg)
         {
             return GetOrders(openOnly, tradePair, 50, out errorMsg);
         }
@@ -475,7 +473,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
         /// <param name="order"></param>
         /// <param name="tradeType"></param>
         /// <returns></returns>
-        private bool Trade(MarketOrder order, string tradeType, out Model.ErrorMsg errorMsg)
+        private bool Trade(MarketOrder order, string tradeType, out ErrorMsg errorMsg)
         {
             JObject json = null;
             errorMsg = null;
@@ -485,7 +483,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
             parameters.Add("rate", order.Price.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add("amount", order.AmountOriginal.ToString("0.########", System.Globalization.CultureInfo.InvariantCulture));
 
-            if (InvoteAPI("placeorder", parameters, out json, out errorMsg))
+            if (InvokeAPI("placeorder", parameters, out json, out errorMsg))
             {
                 order.Status = "open";
                 return true;
@@ -495,22 +493,22 @@ namespace BrivaNex.MarketEngines.MarketAgent.Bter
                 return false;
             }
         }
-        public bool BuyOrder(MarketOrder order, out Model.ErrorMsg errorMsg)
+        public bool BuyOrder(MarketOrder order, out ErrorMsg errorMsg)
         {
             return Trade(order, "BUY", out errorMsg);
         }
 
-        public bool SellOrder(MarketOrder order, out Model.ErrorMsg errorMsg)
+        public bool SellOrder(MarketOrder order, out ErrorMsg errorMsg)
         {
             return Trade(order, "SELL", out errorMsg);
         }
 
-        public bool CancelOrder(MarketOrder order, out Model.ErrorMsg errorMsg)
+        public bool CancelOrder(MarketOrder order, out ErrorMsg errorMsg)
         {
             JObject json = null;
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("order_id", order.OrderId.ToString());
-            if (InvoteAPI("cancelorder", parameters, out json, out errorMsg))
+            if (InvokeAPI("cancelorder", parameters, out json, out errorMsg))
             {
                 if (json["msg"].ToString().ToLower() == "success")
                 {

@@ -24,7 +24,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
         }
 
         #region 属性
-        private FxBtcMarketAPI.TokenInfo Token;
+        private TokenInfo Token;
         protected override string TradePairSplitStr
         {
             get
@@ -150,10 +150,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             errorMsg = null;
 
             // 解析JSON数据
-            var o = JObject.Parse(html);
+            var json = JObject.Parse(html);
 
             // 没有找到相应数据
-            if (o["ticker"] == null)
+            if (json["ticker"] == null)
             {
                 errorMsg = ErrorMsg.NewServerUnKnowError(this.Market.MarketCode, "GetTicker", "返回的行情数据格式错误", html);
                 return null;
@@ -162,18 +162,18 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             try
             {
                 // 解析返回的数据
-                var t = new MarketTicker
+                var ticker = new MarketTicker
                 {
-                    Buy = (double)o["ticker"]["bid"],
-                    Sell = (double)o["ticker"]["ask"],
-                    High = (double)o["ticker"]["high"],
-                    Low = (double)o["ticker"]["low"],
-                    Volume = (double)o["ticker"]["vol"],
-                    Last = (double)o["ticker"]["last_rate"]
+                    Buy = (double)json["ticker"]["bid"],
+                    Sell = (double)json["ticker"]["ask"],
+                    High = (double)json["ticker"]["high"],
+                    Low = (double)json["ticker"]["low"],
+                    Volume = (double)json["ticker"]["vol"],
+                    Last = (double)json["ticker"]["last_rate"]
                 };
-                t.TradePair = tradePair;
-                t.LastUpdatedDate = DateTime.Now;
-                return t;
+                ticker.TradePair = tradePair;
+                ticker.LastUpdatedDate = DateTime.Now;
+                return ticker;
             }
             catch (Exception ex)
             {
@@ -195,10 +195,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             var html = WebPageGetter.GetWebPage("https://data.fxbtc.com/api?op=query_depth&symbol=" + ConvertTradePairToString(tradePair).ToLower(), "get");
 
             // 解析JSON数据
-            var o = JObject.Parse(html);
+            var json = JObject.Parse(html);
 
             // 没有找到相应数据
-            errorMsg = this.CheckErrorMsg("getMarketDepth", o);
+            errorMsg = this.CheckErrorMsg("getMarketDepth", json);
             if (errorMsg != null)
             {
                 return null;
@@ -208,13 +208,13 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             return new MarketDepth
             {
                 Bids =
-                    o["depth"]["bids"].Children().Select(bid => new MarketDepthUnit
+                    json["depth"]["bids"].Children().Select(bid => new MarketDepthUnit
                     {
                         Price = (double)bid["rate"],
                         Amount = (double)bid["vol"]
                     }).ToList(),
                 Asks =
-                    o["depth"]["asks"].Children().Select(ask => new MarketDepthUnit
+                    json["depth"]["asks"].Children().Select(ask => new MarketDepthUnit
                     {
                         Price = (double)ask["rate"],
                         Amount = (double)ask["vol"]
@@ -244,10 +244,10 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
                     ]
             }
             ***/
-            var o = JObject.Parse(html);
+            var json = JObject.Parse(html);
 
             // 没有找到相应数据（成交记录的返回不带result）
-            errorMsg = o["datas"] == null ? this.CheckErrorMsg("GetMarketTrade", o) : null;
+            errorMsg = json["datas"] == null ? this.CheckErrorMsg("GetMarketTrade", json) : null;
             if (errorMsg != null)
             {
                 return null;
@@ -259,7 +259,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             // 解析返回的数据
             try
             {
-                foreach (var trade in o["datas"].Children())
+                foreach (var trade in json["datas"].Children())
                 {
                     var marketTradeUnit = new MarketTradeUnit
                     {
@@ -308,7 +308,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             }
 
             // token超时就更新
-            if (DateTime.UtcNow.AddHours((double)1) > this.Token.TimeOut)
+            if (DateTime.UtcNow.AddHours(1) > this.Token.TimeOut)
             {
                 return true;
             }
@@ -326,7 +326,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
         /// 取得访问凭证
         /// </summary>
         /// <returns></returns>
-        private FxBtcMarketAPI.TokenInfo GetToken()
+        private TokenInfo GetToken()
         {
             NameValueCollection param = new NameValueCollection();
             param.Add("username", this.MarketAccount.DeUserName);
@@ -339,14 +339,12 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             {
                 if (json["result"] != null)
                 {
-                    var TokenInfo = new FxBtcMarketAPI.TokenInfo
+                    return new TokenInfo
                         {
                             Token = json["token"].ToString(),
                             TimeOut = DateTime.Parse("1970-1-1").AddSeconds((double)json["timeout"]),
                             Result = (bool)json["result"]
                         };
-
-                    return TokenInfo;
                 }
             }
 
@@ -367,8 +365,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             {
                 if (json["result"] != null)
                 {
-                    bool tokenResult = (bool)json["result"];
-                    return tokenResult;
+                    return (bool)json["result"];
                 }
             }
 
@@ -410,8 +407,8 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
             };
 
             //返回的Json实体
-            var hr = httpHelper.GetHtml(httpItem);
-            json = JObject.Parse(hr.Html);
+            var result = httpHelper.GetHtml(httpItem);
+            json = JObject.Parse(result.Html);
 
             // 检查返回的错误消息
             errorMsg = this.CheckErrorMsg(op, json);
@@ -427,9 +424,9 @@ namespace BrivaNex.MarketEngines.MarketAgent.FxBtc
         /// <param name="amountType"></param>
         private void GetFinanceDataFromJ(JToken financeToken, AccountInfo accInfo, int amountType)
         {
-            var dicInsance = financeToken as IDictionary<string, JToken>;
+            var funds = financeToken as IDictionary<string, JToken>;
 
-            foreach (var item in dicInsance)
+            foreach (var item in funds)
             {
                 var currency = CurrencyType.CurrencyTypeList[item.Key.ToUpper()];
                 var value = item.Value;

@@ -1,7 +1,7 @@
 /*
  * Talks to the OKCoin HTTP API (www.okcoin.com/api/*.do) for one account. Public data (ticker,
  * depth and recent trades) comes from plain GET requests naming the pair as symbol=btc_cny.
- * Account calls go through InvoteAPI, which POSTs the form with the partner id and a sign: the
+ * Account calls go through InvokeAPI, which POSTs the form with the partner id and a sign: the
  * upper-case MD5 of the parameters sorted by name and joined as a=1&b=2, followed directly by the
  * secret key. Errors come back as {"result":false,"errorCode":10007}; CheckErrorMsg turns the code
  * into the site's own text. getorder.do finds any order by its id, filled and cancelled ones too;
@@ -199,7 +199,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
         /// <param name="parameters">接口参数，会被加上partner和sign</param>
         /// <param name="json">返回的JSON对象</param>
         /// <param name="errorMsg">返回的错误消息，没有错误时为null</param>
-        private bool InvoteAPI(string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
+        private bool InvokeAPI(string method, NameValueCollection parameters, out JObject json, out ErrorMsg errorMsg)
         {
             if (parameters == null)
             {
@@ -249,7 +249,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
         public AccountInfo GetAccountInfo(out ErrorMsg errorMsg)
         {
             JObject json = null;
-            if (InvoteAPI("userinfo", null, out json, out errorMsg))
+            if (InvokeAPI("userinfo", null, out json, out errorMsg))
             {
                 AccountInfo accInfo = new AccountInfo();
                 accInfo.Profile = new Profile();
@@ -258,9 +258,9 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
                 {
                     accInfo.SetFreeAmount(CurrencyType.CurrencyTypeList[free.Name.ToUpper()], (double)free.Value);
                 }
-                foreach (JProperty freezed in funds["freezed"].Children<JProperty>())
+                foreach (JProperty frozen in funds["freezed"].Children<JProperty>())
                 {
-                    accInfo.SetFrozenAmount(CurrencyType.CurrencyTypeList[freezed.Name.ToUpper()], (double)freezed.Value);
+                    accInfo.SetFrozenAmount(CurrencyType.CurrencyTypeList[frozen.Name.ToUpper()], (double)frozen.Value);
                 }
                 accInfo.LastUpdatedDate = DateTime.Now;
                 return accInfo;
@@ -286,7 +286,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("order_id", orderId);
             parameters.Add("symbol", ConvertTradePairToString(tradePair).ToLower());
-            if (InvoteAPI("getorder", parameters, out json, out errorMsg))
+            if (InvokeAPI("getorder", parameters, out json, out errorMsg))
             {
                 return json["orders"].Children().Select(GetOrderFromJson).FirstOrDefault();
             }
@@ -312,7 +312,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
                 NameValueCollection parameters = new NameValueCollection();
                 parameters.Add("order_id", "-1");
                 parameters.Add("symbol", ConvertTradePairToString(tp).ToLower());
-                if (!InvoteAPI("getorder", parameters, out json, out errorMsg))
+                if (!InvokeAPI("getorder", parameters, out json, out errorMsg))
                 {
                     return null;
                 }
@@ -378,7 +378,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
             parameters.Add("type", tradeType);
             parameters.Add("rate", order.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add("amount", order.AmountOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            if (InvoteAPI("trade", parameters, out json, out errorMsg))
+            if (InvokeAPI("trade", parameters, out json, out errorMsg))
             {
                 order.Status = "open";
                 order.OrderId = json["order_id"].ToString();
@@ -393,7 +393,7 @@ namespace BrivaNex.MarketEngines.MarketAgent.OkCoin
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("order_id", order.OrderId);
             parameters.Add("symbol", ConvertTradePairToString(order.TradePair).ToLower());
-            if (InvoteAPI("cancelorder", parameters, out json, out errorMsg))
+            if (InvokeAPI("cancelorder", parameters, out json, out errorMsg))
             {
                 order.Status = "cancelled";
                 return true;

@@ -212,7 +212,7 @@ namespace BrivaNex.MarketEngines.Model
             get { return m_CreationDate; }
             set
             {
-                if ((null == m_CreationDate) || (!m_CreationDate.Equals(value)))
+                if (!m_CreationDate.Equals(value))
                 {
                     m_CreationDate = value;
                 }
@@ -252,7 +252,7 @@ namespace BrivaNex.MarketEngines.Model
             get { return m_LastUpdatedDate; }
             set
             {
-                if ((null == m_LastUpdatedDate) || (!m_LastUpdatedDate.Equals(value)))
+                if (!m_LastUpdatedDate.Equals(value))
                 {
                     m_LastUpdatedDate = value;
                 }

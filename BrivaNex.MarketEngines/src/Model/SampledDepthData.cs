@@ -84,7 +84,7 @@ namespace BrivaNex.MarketEngines.Model
             }
             set
             {
-                if (this.m_CreationDate == null || !this.m_CreationDate.Equals(value))
+                if (!this.m_CreationDate.Equals(value))
                 {
                     this.m_CreationDate = value;
                 }
@@ -120,7 +120,7 @@ namespace BrivaNex.MarketEngines.Model
             }
             set
             {
-                if (this.m_LastUpdatedDate == null || !this.m_LastUpdatedDate.Equals(value))
+                if (!this.m_LastUpdatedDate.Equals(value))
                 {
                     this.m_LastUpdatedDate = value;
                 }

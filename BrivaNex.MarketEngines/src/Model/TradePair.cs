@@ -111,21 +111,21 @@ namespace BrivaNex.MarketEngines.Model
         /// <returns></returns>
         public static TradePair FromString(string tradePairStr, string splitStr)
         {
-            int defFirstCode = 3; 
-            foreach (CurrencyType a in CurrencyType.Not3LitterCurrencyList )
+            int firstCodeLength = 3; 
+            foreach (CurrencyType currency in CurrencyType.Not3LitterCurrencyList )
             { 
-                if (tradePairStr.ToLower().StartsWith( a.Code .ToLower()))
+                if (tradePairStr.ToLower().StartsWith( currency.Code .ToLower()))
                 {
-                    defFirstCode = a.Code.Length;
+                    firstCodeLength = currency.Code.Length;
                     break;
                 }
             }
-            if (tradePairStr.Length < defFirstCode + splitStr.Length)
+            if (tradePairStr.Length < firstCodeLength + splitStr.Length)
             {
                 return null;
             }
-            string firstCode = tradePairStr.Substring(0, defFirstCode);
-            string secondCode = tradePairStr.Substring(defFirstCode + splitStr.Length);
+            string firstCode = tradePairStr.Substring(0, firstCodeLength);
+            string secondCode = tradePairStr.Substring(firstCodeLength + splitStr.Length);
             if (CurrencyType.CurrencyTypeList.ContainsKey(firstCode) &&
                 CurrencyType.CurrencyTypeList.ContainsKey(secondCode))
             {

@@ -325,9 +325,9 @@ namespace BrivaNex.Stubs.ExchangeServer
             }
             foreach (JProperty property in (root["markets"] as JObject ?? new JObject()).Properties())
             {
-                JToken m = property.Value;
-                Exchange market = new Exchange { Code = property.Name, Captcha = (string)m["captcha"] };
-                JToken account = m["account"] ?? new JObject();
+                JToken marketJson = property.Value;
+                Exchange market = new Exchange { Code = property.Name, Captcha = (string)marketJson["captcha"] };
+                JToken account = marketJson["account"] ?? new JObject();
                 market.Account = new Account
                 {
                     AccessKey = (string)account["accessKey"],
@@ -336,11 +336,11 @@ namespace BrivaNex.Stubs.ExchangeServer
                     Password = (string)account["password"],
                     TradePassword = (string)account["tradePassword"]
                 };
-                foreach (JProperty balance in (m["balances"] as JObject ?? new JObject()).Properties())
+                foreach (JProperty balance in (marketJson["balances"] as JObject ?? new JObject()).Properties())
                 {
                     market.GetBalance(balance.Name).Free = (double)balance.Value;
                 }
-                foreach (JProperty book in (m["books"] as JObject ?? new JObject()).Properties())
+                foreach (JProperty book in (marketJson["books"] as JObject ?? new JObject()).Properties())
                 {
                     string pair = book.Name.ToUpperInvariant();
                     market.Pairs.Add(pair);
@@ -353,7 +353,7 @@ namespace BrivaNex.Stubs.ExchangeServer
                         market.AddOther(pair, "buy", (double)bid[0], (double)bid[1]);
                     }
                 }
-                foreach (JProperty list in (m["trades"] as JObject ?? new JObject()).Properties())
+                foreach (JProperty list in (marketJson["trades"] as JObject ?? new JObject()).Properties())
                 {
                     foreach (JToken trade in list.Value)
                     {

@@ -1,5 +1,5 @@
 /*
- * 001's data access over the IBatisNet stand-in and SQLite: the default utility that
+ * BrivaNex.Common's data access over the IBatisNet stand-in and SQLite: the default utility that
  * BrivaNexDaoAgent builds from config/sqlmap.config, the tests' own mapper (DataAccess/) swapped in
  * with SetSqlMapper, and a domain service that reaches it through DaoDefault.
  */

@@ -99,13 +99,13 @@ namespace BrivaNex.Stubs.ExchangeServer.Dialects
                         Error(response, "invalid pair");
                         return;
                     }
-                    List<Order> open = market.OwnOrders(only, active).Take(active ? int.MaxValue : (int)Number(request.Form["count"] ?? "1000")).ToList();
-                    if (open.Count == 0)
+                    List<Order> listed = market.OwnOrders(only, active).Take(active ? int.MaxValue : (int)Number(request.Form["count"] ?? "1000")).ToList();
+                    if (listed.Count == 0)
                     {
                         Error(response, "no orders");
                         return;
                     }
-                    Success(response, open.ToDictionary(o => o.Id, o => new
+                    Success(response, listed.ToDictionary(o => o.Id, o => new
                     {
                         pair = Name(o.Pair),
                         type = o.Side,
